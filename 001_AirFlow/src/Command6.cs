@@ -1,0 +1,41 @@
+namespace AirFlow
+{
+    using Autodesk.Revit.Attributes;
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.UI;
+    using System;
+
+    [Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual), Journaling(JournalingMode.NoCommandData)]
+    public class Command6 : IExternalCommand
+    {
+        public virtual Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            Result result;
+            try
+            {
+                string directoryName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                if (directoryName.StartsWith(@"file:\"))
+                {
+                    directoryName = directoryName.Substring(@"file:\".Length);
+                }
+                string str3 = directoryName + @"\Resources\\help.xps";
+                System.IO.FileInfo info = new System.IO.FileInfo(str3);
+                if (info.Exists)
+                {
+                    System.Diagnostics.Process.Start(str3);
+                }
+                else
+                {
+                    ExtCmd5.ErrorMsg(str3 + " Not found.");
+                }
+                result = Result.Succeeded;
+            }
+            catch (Exception exception)
+            {
+                message = exception.Message;
+                result = Result.Failed;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Autodesk.Revit;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.UI.Selection;
+
+
+
+
+
+namespace AirFlow
+{
+    public class MyVarsFennevo
+    {
+
+
+        public static MyVarsFennevo singleton = new MyVarsFennevo();
+
+        public Autodesk.Revit.UI.UIApplication UIAPP
+        {
+            get { return af; }
+            set { af = value; }
+        }
+        Autodesk.Revit.UI.UIApplication af;
+
+
+        public int lef
+        {
+            get { return left; }
+            set { left = value; }
+        }
+        int left;
+        public int rig
+        {
+            get { return right; }
+            set { right = value; }
+        }
+        int right;
+
+
+        public int top
+        {
+            get { return tope; }
+            set { tope = value; }
+        }
+        int tope;
+
+        public int bot
+        {
+            get { return bote; }
+            set { bote = value; }
+        }
+        int bote;
+    }
+
+
+
+}
