@@ -199,7 +199,7 @@ namespace AirFlow
                  
                 
                 // Error if schedule is not there!
-                View Schedule = ExtCmd3.GetNamedView(doc, "AirFlow Schedule");
+                Autodesk.Revit.DB.View Schedule = ExtCmd3.GetNamedView(doc, "AirFlow Schedule");
                 if ((null == Schedule))                          
                   {
                       ExtCmd.errorbox("The schedule 'AirFlow Parts' does not exist in this project.", "AirFlow Error");
