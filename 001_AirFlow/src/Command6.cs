@@ -13,12 +13,12 @@ namespace AirFlow
             Result result;
             try
             {
-                string directoryName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string directoryName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 if (directoryName.StartsWith(@"file:\"))
                 {
                     directoryName = directoryName.Substring(@"file:\".Length);
                 }
-                string str3 = directoryName + @"\Resources\\help.xps";
+                string str3 = System.IO.Path.Combine(directoryName, "Resources", "help.xps");
                 System.IO.FileInfo info = new System.IO.FileInfo(str3);
                 if (info.Exists)
                 {

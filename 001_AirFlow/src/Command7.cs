@@ -134,25 +134,25 @@ namespace AirFlow
                         string me = "";
 
                         // pick the clip family that matches the selected duct family
-                        if (eye == "RALNELIX_AIRFLOWdev_AirflexPro_Oval_SemiRigidBend")
+                        if (eye == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigidBend")
                         {
-                            me = "RALNELIX_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
+                            me = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
                         }
-                        else if (eye == "RALNELIX_AIRFLOWdev_AirflexPro_Round_SemiRigidBend")
+                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigidBend")
                         {
-                            me = "RALNELIX_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
+                            me = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
                         }
-                        else if (eye == "RALNELIX_AIRFLOWdev_AirflexPro_Round_SemiRigid")
+                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigid")
                         {
-                            me = "RALNELIX_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
+                            me = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
                         }
-                        else if (eye == "RALNELIX_AIRFLOWdev_AirflexPro_Oval_SemiRigid")
+                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigid")
                         {
-                            me = "RALNELIX_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
+                            me = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
                         }
-                        else if (eye == "RALNELIX_AIRFLOWdev_Airflat_Rigid")
+                        else if (eye == "CADS_AIRFLOWdev_Airflat_Rigid")
                         {
-                            me = "RALNELIX_AIRFLOWdev_Airflat_FlatChannelClip";//Insulated rectangular Duct Hangers
+                            me = "CADS_AIRFLOWdev_Airflat_FlatChannelClip";//Insulated rectangular Duct Hangers
                         }
                         else
                         {

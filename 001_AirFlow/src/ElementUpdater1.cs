@@ -103,10 +103,10 @@ namespace AirFlow
             bool Insulation = false;
             XmlDocument xmlDoc = new XmlDocument();
             string cadfilename = "";
-            string DIR = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-            cadfilename = DIR + "\\AirFlow.xml";
+            string DIR = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            cadfilename = Path.Combine(DIR, "AirFlow.xml");
             cadfilename = cadfilename.Replace(@"file:\", "");
-            string xlsxfilename = DIR + "\\AirFlow.xlsx";
+            string xlsxfilename = Path.Combine(DIR, "AirFlow.xlsx");
             xlsxfilename = xlsxfilename.Replace(@"file:\", "");
             if (File.Exists(cadfilename))
             {

@@ -119,9 +119,9 @@ namespace AirFlow
 
             XmlDocument linex = new XmlDocument();
             String xmlpath = "";
-            String ExecutingPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String ExecutingPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-            xmlpath = ExecutingPath + "\\AirFlow.xml";
+            xmlpath = Path.Combine(ExecutingPath, "AirFlow.xml");
             xmlpath = xmlpath.Replace(@"file:\", "");
 
             if (System.IO.File.Exists(xmlpath))

@@ -30,13 +30,13 @@ namespace AirFlow
         {
             bool bl_LoadSuccessful = true;
             string s_curr = "";
-            s_curr = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            s_curr = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             if (s_curr.StartsWith(@"file:\"))
             {
                 s_curr = s_curr.Substring(@"file:\".Length);
             }
 
-            string s_resPath = s_curr + "\\Resources\\Dependent\\";
+            string s_resPath = Path.Combine(s_curr, "Resources", "Dependent");
             string[] s_Families = Directory.GetFiles(s_resPath, "*.rfa");
 
             FilteredElementCollector fec_Family = new FilteredElementCollector(doc);

@@ -724,8 +724,8 @@ namespace AirFlow
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 string xmlFile = "";
-                string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                xmlFile = path + @"\AirFlow.xml";
+                string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                xmlFile = System.IO.Path.Combine(path, "AirFlow.xml");
                 xmlFile = xmlFile.Replace(@"file:\", "");
                 if (File.Exists(xmlFile))
                 {

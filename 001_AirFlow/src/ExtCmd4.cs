@@ -216,8 +216,8 @@ namespace AirFlow
                  XmlDocument xDoc = new XmlDocument();
                  xDoc.XmlResolver = null;
                  string configFile = "";
-                 string applicationFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                 configFile = applicationFolder + "\\AirFlow.xml";
+                 string applicationFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                 configFile = System.IO.Path.Combine(applicationFolder, "AirFlow.xml");
                  configFile = configFile.Replace("file:\\", "");
                  if (File.Exists(configFile))
                      {

@@ -183,7 +183,7 @@ namespace FamilyManager2014v2
                 PushButtonData buttonData2 = new PushButtonData(button2,            // Internal name for the PushButton                                    
                                                                 button2,            // Name on PushButton
                                                                 MethodBase.GetCurrentMethod().DeclaringType.Assembly.Location,
-                                                                "FamilyManager2014v2." + "ExtCmd2");
+                                                                "FamilyManager2014v2." + "ExtCmd99");
 
                 PushButton pushButton2 = ribbonPanel.AddItem(buttonData2) as PushButton;
 

@@ -213,6 +213,8 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() { return TypeId; }
 
+        public IList<Parameter> GetOrderedParameters() { return Parameters.ToList(); }
+
         public Parameter LookupParameter(string name) { return Parameters.FirstOrDefault(p => p.Definition.Name == name); }
 
         public Parameter get_Parameter(BuiltInParameter parameterId)

@@ -126,6 +126,8 @@ namespace Autodesk.Revit.DB
         {
             Document doc = new Document(app, path);
             XElement root = XElement.Load(path);
+            // elements without an id in the file are numbered after those with one
+            doc.nextId = root.Elements().Select(Id).DefaultIfEmpty(0).Max() + 1;
             doc.ProjectInformation = doc.Add(new ProjectInfo(doc) { Name = "Project Information" });
             foreach (XElement x in root.Elements())
             {
