@@ -128,6 +128,8 @@ namespace Autodesk.Revit.DB
             XElement root = XElement.Load(path);
             // elements without an id in the file are numbered after those with one
             doc.nextId = root.Elements().Select(Id).DefaultIfEmpty(0).Max() + 1;
+            // a family file opened on its own is a family document
+            doc.IsFamilyDocument = root.Name.LocalName == "family";
             doc.ProjectInformation = doc.Add(new ProjectInfo(doc) { Name = "Project Information" });
             foreach (XElement x in root.Elements())
             {
