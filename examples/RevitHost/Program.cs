@@ -63,7 +63,7 @@ namespace RevitHost
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: RevitHost <model.rvt> <Namespace.Class> [--pick ID@X,Y,Z]... [--added IDS] [--modified IDS] [--deleted IDS]");
+                Console.WriteLine("usage: RevitHost <model.rvt> <Namespace.Class> [--pick ID@X,Y,Z]... [--added IDS] [--modified IDS] [--deleted IDS] [--folder DIR --family NAME]");
                 return 2;
             }
             Dictionary<string, List<string>> options = new Dictionary<string, List<string>>();

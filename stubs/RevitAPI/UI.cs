@@ -145,8 +145,6 @@ namespace Autodesk.Revit.UI
             return panel;
         }
 
-        public List<RibbonPanel> GetRibbonPanels(string tabName) { return Tabs[tabName]; }
-
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             DockablePaneProviderData data = new DockablePaneProviderData();
@@ -186,10 +184,8 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonItem
     {
-        internal PushButton(PushButtonData data) : base(data) { ClassName = data.ClassName; AssemblyName = data.AssemblyName; }
+        internal PushButton(PushButtonData data) : base(data) { }
 
-        public string ClassName { get; }
-        public string AssemblyName { get; }
         public System.Windows.Media.ImageSource Image { get; set; }
         public System.Windows.Media.ImageSource LargeImage { get; set; }
     }
@@ -207,8 +203,6 @@ namespace Autodesk.Revit.UI
             items.Add(item);
             return item;
         }
-
-        public IList<RibbonItem> GetItems() { return items; }
     }
 
     public class DockablePaneId
@@ -249,15 +243,13 @@ namespace Autodesk.Revit.UI
     {
         internal static readonly Dictionary<Guid, DockablePane> Registered = new Dictionary<Guid, DockablePane>();
 
-        internal DockablePane(DockablePaneId id, string title, DockablePaneProviderData data) { Id = id; Title = title; Data = data; }
+        internal DockablePane(DockablePaneId id, string title, DockablePaneProviderData data) { Title = title; Data = data; }
 
-        public DockablePaneId Id { get; }
-        public string Title { get; }
+        internal string Title { get; }
         internal DockablePaneProviderData Data { get; }
-        bool shown;
+        internal bool Shown { get; private set; }
 
-        public void Show() { shown = true; }
-        public bool IsShown() { return shown; }
+        public void Show() { Shown = true; }
     }
 
     public enum ExternalEventRequest

@@ -43,7 +43,6 @@ namespace Autodesk.Revit.DB
         readonly List<ElementFilter> filters;
 
         public LogicalOrFilter(IList<ElementFilter> filters) { this.filters = filters.ToList(); }
-        public LogicalOrFilter(ElementFilter a, ElementFilter b) { filters = new List<ElementFilter> { a, b }; }
 
         public override bool PassesElement(Element element) { return filters.Any(f => f.PassesElement(element)); }
     }
@@ -52,7 +51,6 @@ namespace Autodesk.Revit.DB
     {
         readonly List<ElementFilter> filters;
 
-        public LogicalAndFilter(IList<ElementFilter> filters) { this.filters = filters.ToList(); }
         public LogicalAndFilter(ElementFilter a, ElementFilter b) { filters = new List<ElementFilter> { a, b }; }
 
         public override bool PassesElement(Element element) { return filters.All(f => f.PassesElement(element)); }

@@ -93,11 +93,6 @@ namespace Autodesk.Revit.DB
             t.Origin = point - t.OfVector(point);
             return t;
         }
-
-        public Transform Multiply(Transform right)
-        {
-            return new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
-        }
     }
 
     public abstract class GeometryObject
@@ -158,7 +153,6 @@ namespace Autodesk.Revit.DB
         }
 
         public XYZ Center { get; }
-        public double Radius { get { return radius; } }
         public XYZ Normal { get { return xAxis.CrossProduct(yAxis).Normalize(); } }
         public override double Length { get { return radius * Math.Abs(end - start); } }
 
@@ -180,10 +174,7 @@ namespace Autodesk.Revit.DB
 
     public class Plane
     {
-        public Plane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
-
-        public XYZ Normal { get; }
-        public XYZ Origin { get; }
+        public Plane(XYZ normal, XYZ origin) { }
     }
 
     public class Options
@@ -266,9 +257,7 @@ namespace Autodesk.Revit.DB
 
     public class SketchPlane : Element
     {
-        internal SketchPlane(Document doc, Plane plane) : base(doc) { Plane = plane; }
-
-        public Plane Plane { get; }
+        internal SketchPlane(Document doc, Plane plane) : base(doc) { }
 
         public static SketchPlane Create(Document document, Plane plane)
         {
@@ -281,10 +270,7 @@ namespace Autodesk.Revit.DB
         internal ModelCurve(Document doc, Curve curve, SketchPlane plane) : base(doc)
         {
             Location = new LocationCurve(curve);
-            SketchPlane = plane;
         }
-
-        public SketchPlane SketchPlane { get; }
     }
 
     public class ModelLine : ModelCurve

@@ -38,9 +38,8 @@ namespace Autodesk.Revit.DB
 
     public class Connector
     {
-        internal Connector(Element owner, MEPSystem system) { Owner = owner; MEPSystem = system; }
+        internal Connector(MEPSystem system) { MEPSystem = system; }
 
-        public Element Owner { get; }
         public MEPSystem MEPSystem { get; }
     }
 
@@ -56,7 +55,6 @@ namespace Autodesk.Revit.DB
         internal InsulationLiningBase(Document doc) : base(doc) { }
 
         public ElementId HostElementId { get; internal set; }
-        public double Thickness { get; internal set; }
     }
 }
 
@@ -96,8 +94,8 @@ namespace Autodesk.Revit.DB.Mechanical
                 Category = new Category(BuiltInCategory.OST_DuctInsulations),
                 HostElementId = hostId,
                 TypeId = typeId,
-                Thickness = thickness,
             };
+            ins.Parameters.Add(new Parameter("Insulation Thickness", StorageType.Double, "mm", true) { Value = thickness });
             return document.Add(ins, id);
         }
     }

@@ -23,6 +23,7 @@
 //     <system id="50" name="Supply Air" members="200,201"/>     (a mechanical system and its duct network)
 //   </model>
 // Every element may carry uid="..." (its UniqueId) and <param> children (its instance parameters).
+// A family file opened as a model is a family document.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -194,7 +195,7 @@ namespace Autodesk.Revit.DB
                 fi.MEPModel = new MEPModel();
                 foreach (string sid in Attr(x, "systems").Split(','))
                 {
-                    fi.MEPModel.ConnectorManager.Connectors.Insert(new Connector(fi, (MEPSystem)doc.GetElement(new ElementId(int.Parse(sid)))));
+                    fi.MEPModel.ConnectorManager.Connectors.Insert(new Connector((MEPSystem)doc.GetElement(new ElementId(int.Parse(sid)))));
                 }
             }
             if (doc.ActiveView == null)
