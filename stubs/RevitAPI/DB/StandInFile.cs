@@ -70,8 +70,15 @@ namespace Autodesk.Revit.DB
             foreach (XElement px in x.Elements("param"))
             {
                 Parameter p = Param(px);
-                e.Parameters.RemoveAll(q => q.Definition.Name == p.Definition.Name);
-                e.Parameters.Add(p);
+                int i = e.Parameters.FindIndex(q => q.Definition.Name == p.Definition.Name);
+                if (i < 0)
+                {
+                    e.Parameters.Add(p);
+                }
+                else
+                {
+                    e.Parameters[i] = p;
+                }
             }
             string uid = Attr(x, "uid");
             if (uid != null)
