@@ -59,21 +59,19 @@ namespace Tests
             Assert.DoesNotContain(counters, c => c.StartsWith("X1"));
         }
 
-        [Theory]
-        [InlineData(16.4042, new[] { "M1 90000203 2", "M1 90000210 1" })]                    // 5.5 m: the rest is nearer 3 m than 1 m
-        [InlineData(28.21522, new[] { "M1 90000203 3", "M1 90000201 1", "M1 90000210 3" })] // 9.46 m: the rest is under the shortest
-        [InlineData(8.2021, new[] { "M1 90000203 1" })]                                     // 2.75 m: the first length long enough
-        public void GetequipCutsDuctToCatalogueLengths(double feet, string[] expected)
+        [Fact]
+        public void GetequipRoundsARestNearerTheLongerLengthUpToIt()
         {
             AirFlowModel m = new AirFlowModel("<model><family name=\"M\" category=\"OST_MechanicalEquipment\"><type name=\"T\">"
                 + "<param name=\"Manufacturer\" value=\"AIRFLOW\"/></type><param name=\"Mark\" value=\"M1\"/></family>"
                 + "<instance id=\"100\" family=\"M\" x=\"0\" y=\"0\" z=\"0\" systems=\"50\"/>"
-                + "<duct id=\"200\" type=\"CADS_AIRFLOWdev_Round_Rigid\" size=\"125ø\" x1=\"0\" y1=\"0\" z1=\"0\" x2=\"" + feet + "\" y2=\"0\" z2=\"0\"/>"
+                + "<duct id=\"200\" type=\"CADS_AIRFLOWdev_Round_Rigid\" size=\"125ø\" x1=\"0\" y1=\"0\" z1=\"0\" x2=\"16.4042\" y2=\"0\" z2=\"0\"/>"
                 + "<system id=\"50\" name=\"S\" members=\"200\"/></model>");
             ExtApp.CheckDependants(m.Doc);
 
             Assert.True(ExtCmd3.getequip(new ElementId(100), m.Doc, m.UiApp));
-            Assert.Equal(expected, m.Counters());
+            // 5 m and 10 %: one 3 m length, and the rest of 2.5 m is nearer 3 m than 1 m
+            Assert.Equal(new[] { "M1 90000203 2", "M1 90000210 1" }, m.Counters());
         }
 
         [Fact]

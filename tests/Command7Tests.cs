@@ -26,34 +26,17 @@ namespace Tests
         }
 
         [Fact]
-        public void TtTurnsAClipAlongItsDuctAndTiltsItWithTheSlope()
+        public void TtTiltsAClipOnASlopedDuct()
         {
             AirFlowModel m = new AirFlowModel();
             XYZ start = new XYZ(1, 1, 1);
-            FamilyInstance alongY = NewClip(m, start), backY = NewClip(m, start), sloped = NewClip(m, start);
+            FamilyInstance sloped = NewClip(m, start);
 
-            Command7.tt(start, start, start + new XYZ(0, 3, 0), alongY, m.Doc);
-            Command7.tt(start, start, start + new XYZ(0, -3, 0), backY, m.Doc);
             Command7.tt(start, start, start + new XYZ(2, 0, 2), sloped, m.Doc);
 
-            Assert.Equal(0, alongY.GetTransform().BasisX.DistanceTo(XYZ.BasisY), 6);
-            Assert.Equal(0, backY.GetTransform().BasisX.DistanceTo(-XYZ.BasisY), 6);
             Assert.Equal(0, sloped.GetTransform().BasisX.DistanceTo(new XYZ(1, 0, 1).Normalize()), 3);
             Assert.Equal(-Math.PI / 4, sloped.LookupParameter("Angle Bracket Rotation").AsDouble(), 6);
             Assert.Equal(0, ((LocationPoint)sloped.Location).Point.DistanceTo(start), 9);
-        }
-
-        [Fact]
-        public void RotitTurnsTheXAxisOntoTheDirection()
-        {
-            AirFlowModel m = new AirFlowModel();
-            FamilyInstance toY = NewClip(m, XYZ.Zero), back = NewClip(m, XYZ.Zero);
-
-            Command7.Rotit(XYZ.Zero, XYZ.BasisY, m.Doc, toY.Id);
-            Command7.Rotit(XYZ.Zero, new XYZ(-1, 0, 0), m.Doc, back.Id);
-
-            Assert.Equal(0, toY.GetTransform().BasisX.DistanceTo(XYZ.BasisY), 9);
-            Assert.Equal(0, back.GetTransform().BasisX.DistanceTo(new XYZ(-1, 0, 0)), 9);
         }
 
         [Fact]

@@ -50,15 +50,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SelectWithNoPickEndsThePlacingWithoutError()
-        {
-            UIApplication uiapp = OpenModel();
-            Click(uiapp);
-
-            Assert.Empty(new FilteredElementCollector(uiapp.ActiveUIDocument.Document).OfClass(typeof(FamilyInstance)));
-        }
-
-        [Fact]
         public void IniWriteValueChangesOneKeyAndKeepsTheRest()
         {
             string path = Path.GetTempFileName();

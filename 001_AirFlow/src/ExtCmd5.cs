@@ -16,23 +16,17 @@ namespace AirFlow
         }
 
         /// <summary>
-        /// shows the AirFlow Schedule and writes the counters just placed, one row each,
-        /// to "<model name> AirFlow Schedule.xlsx" beside the model file
+        /// shows the AirFlow Schedule (the callers have checked it exists) and writes the counters
+        /// just placed, one row each, to "<model name> AirFlow Schedule.xlsx" beside the model file
         /// </summary>
         public static bool MakeXLS(UIApplication uiapp, Document doc, UIDocument uidoc)
         {
-            View schedule = ExtCmd3.GetNamedView(doc, "AirFlow Schedule");
-            if (null == schedule)
-            {
-                ErrorMsg("The schedule 'AirFlow Schedule' does not exist in this project.");
-                return false;
-            }
             if (doc.PathName == "")
             {
                 ErrorMsg("Please save the project before creating the schedule.");
                 return false;
             }
-            uidoc.ActiveView = schedule;
+            uidoc.ActiveView = ExtCmd3.GetNamedView(doc, "AirFlow Schedule");
 
             string xlsxfilename = Path.Combine(Path.GetDirectoryName(doc.PathName), Path.GetFileNameWithoutExtension(doc.PathName) + " AirFlow Schedule.xlsx");
             string[] columns = { "MVHR Mark", "ModelReference", "ModelLabel", "Category", "Quantity", "Actual Quantity" };

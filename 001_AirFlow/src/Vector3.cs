@@ -50,15 +50,5 @@ namespace AirFlow
         {
             return !(a == b);
         }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Vector3 && this == (Vector3)obj;
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode();
-        }
     }
 }

@@ -3,7 +3,7 @@ using System.Threading;
 namespace FamilyManager2014v2
 {
     /// <summary>
-    /// the requests Page1 makes of the RequestHandler
+    /// what Page1 asks the RequestHandler to do
     /// </summary>
     public enum RequestId : int
     {
@@ -12,16 +12,14 @@ namespace FamilyManager2014v2
     }
 
     /// <summary>
-    /// the request last made by Page1, kept until the handler takes it
-    /// (as Revit SDK's ModelessDialog sample)
+    /// Page1's last request, held until RequestHandler runs
     /// </summary>
     public class Request
     {
-        // storing the value as a plain int makes using the interlocking mechanism simpler
         private int m_request = (int)RequestId.None;
 
         /// <summary>
-        /// the handler calls this to obtain the latest request; it is replaced with None
+        /// RequestHandler takes the request and leaves None behind
         /// </summary>
         public RequestId Take()
         {
@@ -29,7 +27,7 @@ namespace FamilyManager2014v2
         }
 
         /// <summary>
-        /// Page1 calls this when the user clicks a family; it replaces any older request
+        /// Page1 sets the request when a family is clicked
         /// </summary>
         public void Make(RequestId request)
         {

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.UI
     {
         Failed = -1,
         Succeeded = 0,
-        Cancelled = 1,
     }
 
     public interface IExternalCommand
@@ -87,14 +86,11 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogIcon
     {
-        TaskDialogIconNone = 0,
         TaskDialogIconWarning = 1,
     }
 
     public enum TaskDialogResult
     {
-        None = 0,
-        Ok = 1,
         Close = 8,
     }
 
@@ -121,7 +117,7 @@ namespace Autodesk.Revit.UI
 
     public class UIControlledApplication
     {
-        internal readonly Dictionary<string, List<RibbonPanel>> Tabs = new Dictionary<string, List<RibbonPanel>>();
+        internal readonly HashSet<string> Tabs = new HashSet<string>();
 
         public UIControlledApplication(AddInId activeAddInId) { ActiveAddInId = activeAddInId; }
 
@@ -131,77 +127,53 @@ namespace Autodesk.Revit.UI
 
         public void CreateRibbonTab(string tabName)
         {
-            if (Tabs.ContainsKey(tabName))
+            if (!Tabs.Add(tabName))
             {
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The tab " + tabName + " already exists.");
             }
-            Tabs[tabName] = new List<RibbonPanel>();
         }
 
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
-            RibbonPanel panel = new RibbonPanel { Name = panelName };
-            Tabs[tabName].Add(panel);
-            return panel;
+            return new RibbonPanel { Name = panelName };
         }
 
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             DockablePaneProviderData data = new DockablePaneProviderData();
             provider.SetupDockablePane(data);
-            DockablePane.Registered[id.Guid] = new DockablePane(id, title, data);
+            DockablePane.Registered[id.Guid] = new DockablePane();
         }
     }
 
     public class RibbonItemData
     {
-        internal RibbonItemData(string name) { Name = name; }
-
-        public string Name { get; }
     }
 
     public class PushButtonData : RibbonItemData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
-        {
-            Text = text;
-            AssemblyName = assemblyName;
-            ClassName = className;
-        }
-
-        public string Text { get; }
-        public string AssemblyName { get; }
-        public string ClassName { get; }
+        public PushButtonData(string name, string text, string assemblyName, string className) { }
     }
 
     public class RibbonItem
     {
-        internal RibbonItem(RibbonItemData data) { Name = data.Name; }
-
-        public string Name { get; }
         public string ToolTip { get; set; }
     }
 
     public class PushButton : RibbonItem
     {
-        internal PushButton(PushButtonData data) : base(data) { }
-
         public System.Windows.Media.ImageSource Image { get; set; }
         public System.Windows.Media.ImageSource LargeImage { get; set; }
     }
 
     public class RibbonPanel
     {
-        readonly List<RibbonItem> items = new List<RibbonItem>();
-
         public string Name { get; set; }
         public string Title { get; set; }
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
-            RibbonItem item = new PushButton((PushButtonData)itemData);
-            items.Add(item);
-            return item;
+            return new PushButton();
         }
     }
 
@@ -214,11 +186,6 @@ namespace Autodesk.Revit.UI
 
     public enum DockPosition
     {
-        Top = 0,
-        Left = 1,
-        Right = 2,
-        Bottom = 3,
-        Floating = 4,
         Tabbed = 5,
     }
 
@@ -243,20 +210,12 @@ namespace Autodesk.Revit.UI
     {
         internal static readonly Dictionary<Guid, DockablePane> Registered = new Dictionary<Guid, DockablePane>();
 
-        internal DockablePane(DockablePaneId id, string title, DockablePaneProviderData data) { Title = title; Data = data; }
-
-        internal string Title { get; }
-        internal DockablePaneProviderData Data { get; }
-        internal bool Shown { get; private set; }
-
-        public void Show() { Shown = true; }
+        public void Show() { }
     }
 
     public enum ExternalEventRequest
     {
         Accepted = 0,
-        Pending = 1,
-        Denied = 2,
     }
 
     public interface IExternalEventHandler
@@ -301,9 +260,7 @@ namespace Autodesk.Revit.UI.Selection
 {
     public enum ObjectType
     {
-        Nothing = 0,
         Element = 1,
-        PointOnElement = 2,
     }
 
     public interface ISelectionFilter

@@ -27,7 +27,6 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInCategory
     {
-        INVALID = -1,
         OST_GenericModel = -2000151,
         OST_ElectricalFixtures = -2001060,
         OST_MechanicalEquipment = -2001140,
@@ -42,7 +41,6 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameter
     {
-        INVALID = -1,
         RBS_CALCULATED_SIZE = -1114245,
     }
 
@@ -70,7 +68,6 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType
     {
-        None = 0,
         Integer = 1,
         Double = 2,
         String = 3,
@@ -290,7 +287,7 @@ namespace Autodesk.Revit.DB
 
         public override GeometryElement get_Geometry(Options options)
         {
-            return new GeometryElement(new GeometryObject[] { new GeometryInstance(new GeometryElement(Symbol.Family.Geometry), GetTransform()) });
+            return new GeometryElement(new GeometryObject[] { new GeometryInstance(new GeometryElement(Symbol.Family.Geometry)) });
         }
     }
 

@@ -191,13 +191,12 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    /// <summary>an instance's geometry: its symbol's geometry (in the symbol's coordinates) and the instance transform</summary>
+    /// <summary>an instance's geometry: its symbol's geometry, in the symbol's coordinates</summary>
     public class GeometryInstance : GeometryObject
     {
-        internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { SymbolGeometry = symbolGeometry; Transform = transform; }
+        internal GeometryInstance(GeometryElement symbolGeometry) { SymbolGeometry = symbolGeometry; }
 
         public GeometryElement SymbolGeometry { get; }
-        public Transform Transform { get; }
     }
 
     public abstract class Location

@@ -6,16 +6,13 @@ namespace Autodesk.Revit.DB
 {
     public class AddInId
     {
-        public AddInId(Guid val) { Guid = val; }
-
-        public Guid Guid { get; }
+        public AddInId(Guid val) { }
     }
 
     public class UpdaterId
     {
-        public UpdaterId(AddInId addInId, Guid guid) { AddInId = addInId; Guid = guid; }
+        public UpdaterId(AddInId addInId, Guid guid) { Guid = guid; }
 
-        public AddInId AddInId { get; }
         public Guid Guid { get; }
     }
 
