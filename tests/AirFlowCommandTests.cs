@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,8 @@ namespace Tests
         public void ScheduleSelectedMvhrCountsItsNetworkAndWritesTheSchedule()
         {
             AirFlowModel m = new AirFlowModel();
-            m.Pick(100, 0, 0, 0);
+            m.Pick(102, 40, -5, 0);     // a unit whose maker is not given: refused by the filter
+            m.Pick(100, 0, 0, 0);       // its drain is a piping system beside its duct system
 
             Assert.Equal(Result.Succeeded, m.Run(new ExtCmd3()));
             List<string> counters = m.Counters();
@@ -31,7 +33,7 @@ namespace Tests
                 "M1 90000203 1",    // wrapped rigid duct, 2.2 m: one 3 m length,
                 "M1 90000702 1",    // its wrap
                 "M1 90000710 1",    // and tape
-                "M1 90000251 1",    // flexible duct
+                "M1 90000251 1",    // flexible duct, 10 m: one length and no coupler
             }, counters);
             Assert.Equal("AirFlow Schedule", m.Doc.ActiveView.Name);
 
@@ -96,6 +98,22 @@ namespace Tests
             Assert.Equal(m[205].UniqueId, clips[1].LookupParameter("ParentElementIdFlue").AsString());
             Assert.Equal(0, ((LocationPoint)clips[1].Location).Point.DistanceTo(new XYZ(12 + System.Math.Sqrt(0.5), 1 - System.Math.Sqrt(0.5), 1)), 6);
             Assert.Equal(0, clips[1].GetTransform().BasisX.DistanceTo(new XYZ(1, 1, 0).Normalize()), 6);
+        }
+
+        [Fact]
+        public void AddClipsUndoesAClipThatFailsAndEnds()
+        {
+            AirFlowModel m = new AirFlowModel();
+            m.Pick(200, 12, 0, 1);      // the far end of the duct, where no clip can be turned
+            m.Pick(200, 4, 0.3, 1);
+
+            Assert.Equal(Result.Succeeded, m.Run(new Command7()));
+            Assert.Contains("Curve length is too small", m.Printed);
+            Func<int> clips = () => new FilteredElementCollector(m.Doc).OfCategory(BuiltInCategory.OST_DuctAccessory).OfClass(typeof(FamilyInstance)).Count(e => e.Id.IntegerValue > 401);
+            Assert.Equal(0, clips());
+
+            Assert.Equal(Result.Succeeded, m.Run(new Command7()));
+            Assert.Equal(1, clips());
         }
 
         [Fact]

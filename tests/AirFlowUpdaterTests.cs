@@ -11,10 +11,10 @@ namespace Tests
     {
         static readonly AddInId AddIn = new AddInId(Guid.NewGuid());
 
-        /// <summary>the clips of duct 200 other than those of the model file</summary>
+        /// <summary>the clips of duct 200 other than those of the model file, of clip 400's own type</summary>
         static FamilyInstance[] NewClips(AirFlowModel m)
         {
-            return m.Instances("Standard").Where(e => e.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctAccessory && e.Id.IntegerValue > 500).ToArray();
+            return m.Instances("Insulated").Where(e => e.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctAccessory && e.Id.IntegerValue > 500).ToArray();
         }
 
         [Fact]
@@ -66,6 +66,7 @@ namespace Tests
             Assert.Equal("", m.Printed);
             Assert.Null(m[400]);
             Assert.Null(m[401]);
+            Assert.Null(m[210]);    // a duct marked DeleteLater
             FamilyInstance clip = Assert.Single(NewClips(m));
             Assert.Equal(3, clip.LookupParameter("EndOffset").AsDouble(), 9);
             Assert.Equal(0, ((LocationPoint)clip.Location).Point.DistanceTo(new XYZ(5, 0, 1)), 9);
@@ -82,6 +83,8 @@ namespace Tests
             Assert.Equal("", m.Printed);
             DuctInsulation insulation = new FilteredElementCollector(m.Doc).OfClass(typeof(DuctInsulation)).Cast<DuctInsulation>().Single(i => i.HostElementId.IntegerValue == 203);
             Assert.Equal("Airflow Aluminium Insulation", insulation.Name);
+            Assert.Equal("90000252", AirFlowModel.Text(m[203], "ModelReference"));
+            Assert.Equal("Airflex 102mm insulated aluminium flexible duct 10m", AirFlowModel.Text(m[203], "ModelLabel"));
             Assert.Equal("90000261", AirFlowModel.Text(m[204], "ModelReference"));
             Assert.Equal("204 x 60 Flexible Horizontal Bend", AirFlowModel.Text(m[204], "ModelLabel"));
         }

@@ -232,7 +232,7 @@ namespace AirFlow
 
                             if (lndir.DistanceTo(zDir) < 1e-9)
                             {
-                                Transaction tra = new Transaction(doc, "AirFlow Add Clips");
+                                using Transaction tra = new Transaction(doc, "AirFlow Add Clips");
                                 tra.Start();
 
                                 //create hanger symbol 
@@ -265,7 +265,7 @@ namespace AirFlow
                             }
                             else
                             {
-                                Transaction tra = new Transaction(doc, "AirFlow Add Clips");
+                                using Transaction tra = new Transaction(doc, "AirFlow Add Clips");
                                 tra.Start();
 
                                 //create hanger symbol 
@@ -307,6 +307,10 @@ namespace AirFlow
                             foreach (GeometryObject geomObj in geom)
                             {
                                 Autodesk.Revit.DB.GeometryInstance instGeom = geomObj as Autodesk.Revit.DB.GeometryInstance;
+                                if (null == instGeom)
+                                {
+                                    continue;
+                                }
 
                                 foreach (GeometryObject geomObject in instGeom.SymbolGeometry)
                                 {
@@ -315,6 +319,10 @@ namespace AirFlow
                                     {
                                         break;
                                     }
+                                }
+                                if (null != Arcs)
+                                {
+                                    break;
                                 }
                             }
                             if (null == Arcs)
@@ -362,7 +370,7 @@ namespace AirFlow
 
                                 if (lndir.DistanceTo(zDir) < 1e-9)
                                 {
-                                    Transaction tra = new Transaction(doc, "AirFlow Add Clips");
+                                    using Transaction tra = new Transaction(doc, "AirFlow Add Clips");
                                     tra.Start();
 
                                     //create hanger symbol 
@@ -395,7 +403,7 @@ namespace AirFlow
                                 }
                                 else
                                 {
-                                    Transaction tra = new Transaction(doc, "AirFlow Add Clips");
+                                    using Transaction tra = new Transaction(doc, "AirFlow Add Clips");
                                     tra.Start();
 
                                     //create hanger symbol 
@@ -426,9 +434,10 @@ namespace AirFlow
                             //--------------------------------------
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        break;
+                        ExtApp.ErrorMsg(ex.Message);
+                        return false;
                     }
                 }
             }
@@ -588,7 +597,7 @@ namespace AirFlow
 
             var bicl = new FilteredElementCollector(doc)
                    .OfCategory(BuiltInCategory.OST_DuctCurves)
-                   .OfClass(typeof(Pipe))
+                   .OfClass(typeof(Duct))
                    .Where(e => null != e.LookupParameter("DeleteLater")); // be careful with pulling this duct/pipe data
 
             var bisl = new FilteredElementCollector(doc)

@@ -223,8 +223,10 @@ namespace AirFlow
                                                     {
                                                         OFFSETAMOUNTp.Set(length);
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        ExtCmd.errorbox(ex.Message, "AirFlow Error");
+                                                        return;
                                                     }
                                                     XYZ ClipPoint = ClipVectormoved.Evaluate(length, false);
                                                     elem.Location.Move(ClipPoint - ClipCenter);
@@ -254,8 +256,10 @@ namespace AirFlow
                                                     {
                                                         OFFSETAMOUNTp.Set(length);
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        ExtCmd.errorbox(ex.Message, "AirFlow Error");
+                                                        return;
                                                     }
                                                     XYZ ClipPoint = ClipVectormoved.Evaluate(length, false);
                                                     elem.Location.Move(ClipPoint - ClipCenter);
@@ -275,8 +279,10 @@ namespace AirFlow
                                                     {
                                                         OFFSETAMOUNTp.Set(length);
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        ExtCmd.errorbox(ex.Message, "AirFlow Error");
+                                                        return;
                                                     }
                                                     XYZ ClipPoint = ClipVectormoved.Evaluate(length, false);
                                                     elem.Location.Move(ClipPoint - ClipCenter);
@@ -306,8 +312,10 @@ namespace AirFlow
                                                     {
                                                         OFFSETAMOUNTp.Set(length);
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        ExtCmd.errorbox(ex.Message, "AirFlow Error");
+                                                        return;
                                                     }
                                                     XYZ ClipPoint = ClipVectormoved.Evaluate(length, false);
                                                     elem.Location.Move(ClipPoint - ClipCenter);
@@ -322,7 +330,7 @@ namespace AirFlow
                                                         foreach (ElementId sidd in famininest.GetFamilySymbolIds())
                                                         {
                                                             FamilySymbol symb = doc.GetElement(sidd) as FamilySymbol;
-                                                            if (symb.Family.Name == pian)
+                                                            if (symb.Name == FType.Name)
                                                             {
                                                                 mySymbol = symb;
                                                                 break;
@@ -384,6 +392,10 @@ namespace AirFlow
                                         foreach (GeometryObject geomObj in gelem)
                                         {
                                             GeometryInstance geomInst = geomObj as GeometryInstance;
+                                            if (null == geomInst)
+                                            {
+                                                continue;
+                                            }
                                             foreach (GeometryObject subObj in geomInst.SymbolGeometry)
                                             {
                                                 arc = subObj as Arc;
@@ -391,6 +403,10 @@ namespace AirFlow
                                                 {
                                                     break;
                                                 }
+                                            }
+                                            if (null != (GeometryObject)arc)
+                                            {
+                                                break;
                                             }
                                         }
 

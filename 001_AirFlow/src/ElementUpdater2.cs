@@ -220,9 +220,9 @@ namespace AirFlow
 
                     size = ElementUpdater2.SORTSIZE(size);
 
-                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name='" + newname + "']");
+                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
 
-                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name='" + newname + "']/item[@Size='" + size + "']");
+                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
 
 
 

@@ -234,9 +234,9 @@ namespace AirFlow
 
                     size = ElementUpdater4.SORTSIZE(size);
 
-                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name='" + newname + "']");
+                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
 
-                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name='" + newname + "']/item[@Size='" + size + "']");
+                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
 
 
                     if (element.Name == "CADS_AIRFLOWdev_Airflat_FlexibleHorizontalBend")
@@ -268,7 +268,9 @@ namespace AirFlow
                         if (ctxt != null)
                         {
                             schix = Categories.Attributes["SchIdx"].Value;
-
+                            pno = ctxt.Attributes["PTNO"].Value;
+                            desc = ctxt.SelectSingleNode("DESC").FirstChild.Value;
+                            ElementUpdater1.Pushparams(element, pno, schix, desc);
                         }
                         else
                         {

@@ -24,7 +24,7 @@ namespace AirFlow
         {
             public bool AllowElement(Element elem)
             {
-                if (-2001140 == elem.Category.Id.IntegerValue)
+                if (null != elem.Category && -2001140 == elem.Category.Id.IntegerValue)
                 {
                     if (elem is FamilyInstance)
                     {
@@ -44,7 +44,7 @@ namespace AirFlow
                             param = fs.LookupParameter("Manufacturer");
                         }
 
-                        if (null != p && null != param && param.AsString().ToUpper().Contains("AIRFLOW"))
+                        if (null != p && null != param && param.AsString() != null && param.AsString().ToUpper().Contains("AIRFLOW"))
                         {
                             return true;
                         }
@@ -165,7 +165,7 @@ namespace AirFlow
                 }
                 IList<ElementId> ids = new List<ElementId>();
 
-                Transaction transterminals = new Transaction(doc,"Cleanup before create Schedule");
+                using Transaction transterminals = new Transaction(doc,"Cleanup before create Schedule");
 
                 transterminals.Start();
                 ExtApp.CheckDependants(doc);
@@ -187,9 +187,9 @@ namespace AirFlow
                     {
                         ElementId eid = reference.ElementId;
                         Element elem = doc.GetElement(eid);
-                        Transaction t = new Transaction(doc,"Select MVHRs to Export");
+                        using Transaction t = new Transaction(doc,"Select MVHRs to Export");
                         t.Start();
-                        SubTransaction sub = new SubTransaction(doc);
+                        using SubTransaction sub = new SubTransaction(doc);
                         sub.Start();
                         bool success = getequip(eid, doc, app);
                         doc.Regenerate();
@@ -352,6 +352,10 @@ namespace AirFlow
                 foreach (MEPSystem msys in systems)
                 {
                     MechanicalSystem ductsystem = msys as MechanicalSystem;
+                    if (null == ductsystem)
+                    {
+                        continue;
+                    }
                     ElementSet collOfDuct = ductsystem.DuctNetwork;
                     foreach (object obj in collOfDuct)
                     {
@@ -757,7 +761,7 @@ namespace AirFlow
                         sztxt = sztxt.Replace("51/115", "115/51");
 
 
-                        XmlNode xmlElem = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name='" + typtxt + "']");
+                        XmlNode xmlElem = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + typtxt + "\"]");
                         if (xmlElem == null)
                         {
                             ExtCmd.errorbox("'" + typtxt + "'" + " Not found in XML file. Component will be ignored.", "AirFlow Error");
@@ -767,7 +771,7 @@ namespace AirFlow
                         reqqty = reqqty * Convert.ToDouble(rm);
                         double totqty=reqqty;
 
-                        XmlNodeList itms = xmlDoc.DocumentElement.SelectNodes("//catalogs/catalog[@name='" + typtxt + "']" + "/item[@Size='" + sztxt + "']");
+                        XmlNodeList itms = xmlDoc.DocumentElement.SelectNodes("//catalogs/catalog[@name=\"" + typtxt + "\"]" + "/item[@Size='" + sztxt + "']");
                        
                         if (itms != null && itms.Count > 0)
                         {
@@ -848,9 +852,12 @@ namespace AirFlow
                                         }
                                         else
                                         {
-                                            if (reqqty > 0.0)
+                                            if (reqqty > 0.0 || cntm > 0)
                                             {
-                                                cntm = cntm + 1;
+                                                if (reqqty > 0.0)
+                                                {
+                                                    cntm = cntm + 1;
+                                                }
                                                 nm1 = itm.Attributes["PTNO"].Value;
                                                 nm2 = itm.SelectSingleNode("DESC").FirstChild.Value;
                                                 if (itm.SelectSingleNode("CATEGORY") != null)
@@ -929,7 +936,7 @@ namespace AirFlow
                                 }
                             }
 
-                            if (cnthowmany > 0)
+                            if (cnthowmany > 0 && nm3 != "")
                             {
                                 SubTransaction t3 = new SubTransaction(doc);
                                 t3.Start();
@@ -1050,9 +1057,12 @@ namespace AirFlow
                                         }
                                         else
                                         {
-                                            if (reqqty > 0.0)
+                                            if (reqqty > 0.0 || cntm > 0)
                                             {
-                                                cntm = cntm + 1;
+                                                if (reqqty > 0.0)
+                                                {
+                                                    cntm = cntm + 1;
+                                                }
                                                 nm1 = itm.Attributes["PTNO"].Value;
                                                 nm2 = itm.SelectSingleNode("DESC").FirstChild.Value;
                                                 if (itm.SelectSingleNode("CATEGORY") != null)
@@ -1129,7 +1139,7 @@ namespace AirFlow
                                 }
                             }
 
-                            if (cnthowmany > 0)
+                            if (cnthowmany > 0 && nm3 != "")
                             {
                                 SubTransaction t7 = new SubTransaction(doc);
                                 t7.Start();
@@ -1249,9 +1259,12 @@ namespace AirFlow
                                         }
                                         else
                                         {
-                                            if (reqqty > 0.0)
+                                            if (reqqty > 0.0 || cntm > 0)
                                             {
-                                                cntm = cntm + 1;
+                                                if (reqqty > 0.0)
+                                                {
+                                                    cntm = cntm + 1;
+                                                }
                                                 nm1 = itm.Attributes["PTNO"].Value;
                                                 nm2 = itm.SelectSingleNode("DESC").FirstChild.Value;
                                                 if (itm.SelectSingleNode("CATEGORY") != null)
@@ -1330,7 +1343,7 @@ namespace AirFlow
                                 }
                             }
 
-                            if (cnthowmany > 0)
+                            if (cnthowmany > 0 && nm3 != "")
                             {
                                 SubTransaction t11 = new SubTransaction(doc);
                                 t11.Start();
@@ -2047,6 +2060,11 @@ namespace AirFlow
                                                     .OfClass(typeof(Family));
 
                 Family family = col.FirstOrDefault<Element>(e => e.Name.Equals(nm)) as Family;
+                if (null == family)
+                {
+                    ExtApp.ErrorMsg("Cannot find " + nm + " Family.");
+                    return;
+                }
 
                 List<ElementId> symbolIds = new List<ElementId>();
 

@@ -232,7 +232,7 @@ namespace AirFlow
 
 
                  IList<ElementId> ids = new List<ElementId>();
-                 Transaction t1 = new Transaction(doc, "Cleanup before create Schedule");                            
+                 using Transaction t1 = new Transaction(doc, "Cleanup before create Schedule");                            
                  t1.Start();                                                           //  Start the 1st transaction
                  
                  ExtApp.CheckDependants(doc);
@@ -247,14 +247,14 @@ namespace AirFlow
                  t1.Commit();                                                          //  Commit the 1st transaction
                  t1.Dispose();
 
-                 Transaction st = new Transaction(doc, "Auto-select all MVHRs to Export");
+                 using Transaction st = new Transaction(doc, "Auto-select all MVHRs to Export");
                  
                  st.Start();       
                  
                  foreach(Element mvhr in OurMVHRs)
                  {
                  ElementId id = mvhr.Id;
-                 SubTransaction s = new SubTransaction(doc);
+                 using SubTransaction s = new SubTransaction(doc);
                  s.Start();
                  ExtCmd3.getequip(id, doc, cmdData.Application);
                  doc.Regenerate();
@@ -298,7 +298,7 @@ namespace AirFlow
                 {
                 return true;
                 }
-                else if(elem.Category.Id.IntegerValue == (int)BuiltInCategory.OST_MEPSpaces)
+                else if(null != elem.Category && elem.Category.Id.IntegerValue == (int)BuiltInCategory.OST_MEPSpaces)
                 {
                 return true;
                 }

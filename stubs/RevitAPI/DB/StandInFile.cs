@@ -20,7 +20,8 @@
 //     <duct id="200" type="DuctType" size="75ø" x1=".." y1=".." z1=".." x2=".." y2=".." z2=".."> <param .../> </duct>
 //     <flexduct .../>                                           (as a duct)
 //     <insulation id="300" type="5" host="200" thickness="25"/> (thickness in mm)
-//     <system id="50" name="Supply Air" members="200,201"/>     (a mechanical system and its duct network)
+//     <system id="50" name="Supply Air" members="200,201"/>     (a mechanical system and its duct network;
+//                                                                  piping="true" makes it a piping system)
 //   </model>
 // Every element may carry uid="..." (its UniqueId) and <param> children (its instance parameters).
 // A family file opened as a model is a family document.
@@ -30,6 +31,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
 
 namespace Autodesk.Revit.DB
 {
@@ -185,11 +187,12 @@ namespace Autodesk.Revit.DB
                         DuctInsulation.Create(doc, new ElementId(int.Parse(Attr(x, "host"))), new ElementId(int.Parse(Attr(x, "type"))), Num(x, "thickness") / 304.8, Id(x));
                         break;
                     case "system":
-                        MechanicalSystem ms = new MechanicalSystem(doc) { Name = Attr(x, "name") };
+                        MEPSystem ms = Attr(x, "piping") == "true" ? new PipingSystem(doc) : (MEPSystem)new MechanicalSystem(doc);
+                        ms.Name = Attr(x, "name");
                         doc.Add(ms, Id(x));
                         foreach (string m in Attr(x, "members", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         {
-                            ms.DuctNetwork.Insert(doc.GetElement(new ElementId(int.Parse(m))));
+                            (ms as MechanicalSystem)?.DuctNetwork.Insert(doc.GetElement(new ElementId(int.Parse(m))));
                             ms.Elements.Insert(doc.GetElement(new ElementId(int.Parse(m))));
                         }
                         break;
