@@ -50,6 +50,17 @@ namespace Tests
         }
 
         [Fact]
+        public void SelectOfAFamilyFileThatCannotBeLoadedPlacesNothing()
+        {
+            UIApplication uiapp = OpenModel();
+            MyVars1.singleton.FamilyFolder = Path.Combine(Path.GetDirectoryName(uiapp.ActiveUIDocument.Document.PathName), "Missing.rfa");
+            MyVars1.singleton.FamilyName = "Missing";
+            Click(uiapp, new XYZ(1, 2, 0));
+
+            Assert.Empty(new FilteredElementCollector(uiapp.ActiveUIDocument.Document).OfClass(typeof(FamilyInstance)));
+        }
+
+        [Fact]
         public void IniWriteValueChangesOneKeyAndKeepsTheRest()
         {
             string path = Path.GetTempFileName();

@@ -39,7 +39,10 @@ namespace FamilyManager2014v2
             Address3.Text = ini.IniReadValue("Branding", "Address3");
             Telephone.Text = "Telephone: " + ini.IniReadValue("Branding", "Phone");
             string dirUri = ini.IniReadValue("Branding", "Website");
-            hyp.NavigateUri = new Uri(dirUri);
+            if (dirUri != "")
+            {
+                hyp.NavigateUri = new Uri(dirUri);
+            }
             hyptxt.Text = dirUri;
             string dir2nd = path + @"\Resources\companylogo.png";
             imgTitle.Source = new BitmapImage(new Uri(dir2nd));

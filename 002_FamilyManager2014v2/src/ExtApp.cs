@@ -214,10 +214,10 @@ namespace FamilyManager2014v2
         // Loads a bmp file from the Resources folder.
         System.Windows.Media.ImageSource BmpImageSourceFromFile(string sSrcFile, string inipath)
         {
-            System.IO.Stream stream = System.IO.File.Open(inipath + @"\Resources\" + sSrcFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+            using System.IO.Stream stream = System.IO.File.Open(inipath + @"\Resources\" + sSrcFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
 
             BmpBitmapDecoder bmpDecoder = new BmpBitmapDecoder(
-              stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);            
+              stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);            
 
             ImageSource source = bmpDecoder.Frames[0];
 
@@ -226,7 +226,7 @@ namespace FamilyManager2014v2
 
         System.Windows.Media.ImageSource PngImageSourceFromFile(string sSrcFile, string inipath)
         {
-            System.IO.Stream stream = System.IO.File.Open(inipath + @"\Resources\" + sSrcFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+            using System.IO.Stream stream = System.IO.File.Open(inipath + @"\Resources\" + sSrcFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
 
             var bmpDecoder = BitmapDecoder.Create(
                stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);

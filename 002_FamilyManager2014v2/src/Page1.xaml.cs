@@ -194,7 +194,10 @@ namespace FamilyManager2014v2
 
             string website = ini.IniReadValue("Branding", "Website");
 
-            hyp.NavigateUri = new Uri(website);
+            if (website != "")
+            {
+                hyp.NavigateUri = new Uri(website);
+            }
             hyptxt.Text = website;
 
             string logopath = ass_path + "\\Resources\\companylogo.png";
@@ -220,9 +223,8 @@ namespace FamilyManager2014v2
 
         public static BitmapImage returnImage(System.IO.Stream iconStream)
         {
-            System.Drawing.Bitmap img = new System.Drawing.Bitmap(iconStream);
-            System.Drawing.Image img1;
-            img1 = img.GetThumbnailImage(img.Height, img.Width, null, IntPtr.Zero);
+            using System.Drawing.Bitmap img = new System.Drawing.Bitmap(iconStream);
+            using System.Drawing.Image img1 = img.GetThumbnailImage(img.Width, img.Height, null, IntPtr.Zero);
 
             BitmapImage ic1 = new BitmapImage();
             ic1.BeginInit();
@@ -368,7 +370,10 @@ namespace FamilyManager2014v2
                         }
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
+                }
             }
         }
   
@@ -512,7 +517,10 @@ namespace FamilyManager2014v2
 
                     string website = ini.IniReadValue("Branding", "Website");
 
-                    hyp.NavigateUri = new Uri(website);
+                    if (website != "")
+                    {
+                        hyp.NavigateUri = new Uri(website);
+                    }
                     hyptxt.Text = website;
 
                     MyVars1.singleton.HideMnu = hideMnu;
@@ -537,7 +545,7 @@ namespace FamilyManager2014v2
         //Mouse hover display StackPanel is the parent
         private void stackpanel_MouseLeave(object sender, MouseEventArgs e)
         {
-            System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            System.Windows.Input.Mouse.OverrideCursor = null;
         }
 
         private void stackpanel_MouseEnter(object sender, MouseEventArgs e)

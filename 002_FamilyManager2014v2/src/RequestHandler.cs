@@ -55,9 +55,10 @@ namespace FamilyManager2014v2
 
                 Family family = new FilteredElementCollector(doc).OfClass(typeof(Family)).Cast<Family>()
                     .FirstOrDefault(f => f.Name == MyVars1.singleton.FamilyName);
-                if (family == null)
+                if (family == null && !doc.LoadFamily(MyVars1.singleton.FamilyFolder, out family))
                 {
-                    doc.LoadFamily(MyVars1.singleton.FamilyFolder, out family);
+                    TaskDialog.Show("Error", "File " + MyVars1.singleton.FamilyFolder + " could not be loaded.");
+                    return;
                 }
 
                 FamilySymbol[] symbols = family.GetFamilySymbolIds().Select(id => doc.GetElement(id) as FamilySymbol).ToArray();

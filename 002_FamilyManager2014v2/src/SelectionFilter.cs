@@ -19,7 +19,7 @@ namespace FamilyManager2014v2
 
         public bool AllowElement(Element element)
         {
-            bool OkToSelect = (element.Category.Name == FilterCategory);
+            bool OkToSelect = (null != element.Category && element.Category.Name == FilterCategory);
 
             return OkToSelect;
         }
