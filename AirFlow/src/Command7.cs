@@ -60,8 +60,6 @@ namespace AirFlow
                     return Result.Failed;
                 }
 
-                UIApplication mUiApplication = commandData.Application;
-
                 Transaction t = new Transaction(doc, "AirFlow Load Dependants");
                 t.Start();
 
@@ -75,7 +73,7 @@ namespace AirFlow
                 bool ok = true;
                 while (ok)
                 {
-                    if (!PlaceClips(doc, mUiApplication))
+                    if (!PlaceClips(doc, uiApp))
                     {
                         ok = false;
                     }
@@ -130,29 +128,29 @@ namespace AirFlow
                         var po = pick.GlobalPoint;
 
 
-                        string eye = elm.Name;
-                        string me = "";
+                        string typeName = elm.Name;
+                        string clipFamilyName = "";
 
                         // pick the clip family that matches the selected duct family
-                        if (eye == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigidBend")
+                        if (typeName == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigidBend")
                         {
-                            me = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
+                            clipFamilyName = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
                         }
-                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigidBend")
+                        else if (typeName == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigidBend")
                         {
-                            me = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
+                            clipFamilyName = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
                         }
-                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigid")
+                        else if (typeName == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigid")
                         {
-                            me = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
+                            clipFamilyName = "CADS_AIRFLOWdev_Airflex_RoundDuctClip";//Insulated Round Duct Hangers
                         }
-                        else if (eye == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigid")
+                        else if (typeName == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigid")
                         {
-                            me = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
+                            clipFamilyName = "CADS_AIRFLOWdev_Airflex_OvalDuctClip";//Insulated Oval Duct Hangers
                         }
-                        else if (eye == "CADS_AIRFLOWdev_Airflat_Rigid")
+                        else if (typeName == "CADS_AIRFLOWdev_Airflat_Rigid")
                         {
-                            me = "CADS_AIRFLOWdev_Airflat_FlatChannelClip";//Insulated rectangular Duct Hangers
+                            clipFamilyName = "CADS_AIRFLOWdev_Airflat_FlatChannelClip";//Insulated rectangular Duct Hangers
                         }
                         else
                         {
@@ -161,22 +159,22 @@ namespace AirFlow
                         }
 
 
-                        Family hangerF = FindElementByName(doc, typeof(Family), me) as Family;
-                        FamilySymbol hay = null;
+                        Family hangerF = FindElementByName(doc, typeof(Family), clipFamilyName) as Family;
+                        FamilySymbol clipSymbol = null;
 
                         if (null != hangerF)
                         {
-                            foreach (ElementId hayId in hangerF.GetFamilySymbolIds())
+                            foreach (ElementId symbolId in hangerF.GetFamilySymbolIds())
                             {
-                                FamilySymbol f = doc.GetElement(hayId) as FamilySymbol;
-                                if (f.Family.Name == me)
+                                FamilySymbol f = doc.GetElement(symbolId) as FamilySymbol;
+                                if (f.Family.Name == clipFamilyName)
                                 {
-                                    hay = f;
+                                    clipSymbol = f;
                                     break;
                                 }
                             }
                         }
-                        if (null == hay)
+                        if (null == clipSymbol)
                         {
                             ExtApp.ErrorMsg("Cannot find " + elm.Name + " Family.");
                             return false;
@@ -185,12 +183,12 @@ namespace AirFlow
 
                         //////////////////////////////////////////////////////////////////////////
                         // activate symbol
-                        if (!hay.IsActive)
+                        if (!clipSymbol.IsActive)
                         {
                             Transaction tra = new Transaction(doc, "AirFlow Activate Clips");
                             tra.Start();
 
-                            hay.Activate();
+                            clipSymbol.Activate();
 
                             doc.Regenerate();
 
@@ -206,28 +204,28 @@ namespace AirFlow
                             var inStPt = line.Curve.GetEndPoint(0);
                             var inEndPt = line.Curve.GetEndPoint(1);
 
-                            XYZ topPt = null;
+                            XYZ startPt = null;
                             XYZ ep = null;
-                            var endZiz = EndUp(inStPt, inEndPt);
+                            var ends = EndUp(inStPt, inEndPt);
                             //the first point returned by EndUp is the lower end
-                            var hiPt = endZiz[0];
-                            if (hiPt.DistanceTo(inStPt) == 0)
+                            var lowPt = ends[0];
+                            if (lowPt.DistanceTo(inStPt) == 0)
                             {
-                                topPt = inStPt;
+                                startPt = inStPt;
                                 ep = inEndPt;
                             }
                             else
                             {
-                                topPt = inEndPt;
+                                startPt = inEndPt;
                                 ep = inStPt;
                             }
 
-                            var ln = Line.CreateBound(topPt, ep);
+                            var ln = Line.CreateBound(startPt, ep);
                             var lndir = ln.Direction.Normalize();
-                            var testesh = topPt.DistanceTo(po);
-                            var placePt = ln.Evaluate(testesh, false);
+                            var endOffset = startPt.DistanceTo(po);
+                            var placePt = ln.Evaluate(endOffset, false);
 
-                            var zDir = new XYZ(0, 0, 1);
+                            var zDir = XYZ.BasisZ;
 
 
                             if (lndir.DistanceTo(zDir) < 1e-9)
@@ -236,7 +234,7 @@ namespace AirFlow
                                 tra.Start();
 
                                 //create hanger symbol 
-                                FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), hay, doc.ActiveView, StructuralType.NonStructural);
+                                FamilyInstance instance = doc.Create.NewFamilyInstance(XYZ.Zero, clipSymbol, doc.ActiveView, StructuralType.NonStructural);
                                 //move the instance to valid space 
                                 instance.Location.Move(placePt);
                                 //rotate the instance normal to X-Axis < 90 degree from X-Axis
@@ -248,7 +246,7 @@ namespace AirFlow
                                 var os = instance.LookupParameter("EndOffset");
                                 if (null != os && !os.IsReadOnly)
                                 {
-                                    os.Set(testesh);
+                                    os.Set(endOffset);
                                 }
                                 //Stamp the UniqueId of the element with the parent element ID
                                 var parID = instance.LookupParameter("ParentElementIdFlue");
@@ -269,7 +267,7 @@ namespace AirFlow
                                 tra.Start();
 
                                 //create hanger symbol 
-                                FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), hay, doc.ActiveView, StructuralType.NonStructural);
+                                FamilyInstance instance = doc.Create.NewFamilyInstance(XYZ.Zero, clipSymbol, doc.ActiveView, StructuralType.NonStructural);
                                 //move the instance to valid space 
                                 instance.Location.Move(placePt);
                                 tt(placePt, placePt, ep, instance, doc);
@@ -278,7 +276,7 @@ namespace AirFlow
                                 var os = instance.LookupParameter("EndOffset");
                                 if (null != os && !os.IsReadOnly)
                                 {
-                                    os.Set(testesh);
+                                    os.Set(endOffset);
                                 }
                                 //Stamp the UniqueId of the element with the parent element ID
                                 var parID = instance.LookupParameter("ParentElementIdFlue");
@@ -296,12 +294,11 @@ namespace AirFlow
                         }
                         else if (elm is FamilyInstance)
                         {
-                            var ducty = elm as FamilyInstance;
-                            var symb = ducty.Symbol;
+                            var bend = elm as FamilyInstance;
 
                             // Get the geometry of the duct
                             Autodesk.Revit.DB.Options op = new Autodesk.Revit.DB.Options();
-                            var geom = ducty.get_Geometry(op);
+                            var geom = bend.get_Geometry(op);
                             //find all the geometry's arcs 
                             Autodesk.Revit.DB.Arc Arcs = null;
                             foreach (GeometryObject geomObj in geom)
@@ -332,7 +329,7 @@ namespace AirFlow
                             }
                             else
                             {
-                                var transform = ducty.GetTransform();
+                                var transform = bend.GetTransform();
                                 var arcCenter = Arcs.Center;
                                 var arcNormal = Arcs.Normal;
                                 var arcBeg = Arcs.GetEndPoint(0);
@@ -343,29 +340,27 @@ namespace AirFlow
                                 var endPtTrans = transform.OfPoint(arcEnd);
 
                                 var opPo = transform.Inverse.OfPoint(po);
-                                var ziz = new XYZ(opPo.X, opPo.Y, 0);
+                                var flatPo = new XYZ(opPo.X, opPo.Y, 0);
                                 // get the angle of the input point with respect to the arc center and the start point
                                 var ab = arcCenter - arcBeg;
                                 var ce = arcCenter - arcEnd;
                                 var arcAng = ab.AngleTo(ce);
-                                var rv = arcCenter - ziz;
-                                var voz = ab.AngleTo(rv);
-                                var mag = voz / arcAng;
-                                var bling = Arcs.Evaluate(mag, true);
-                                var blang = transform.OfPoint(bling);
-                                //offset the bling point by a unit step along the arc tangent
-                                var arq = arcCenter - bling;
-                                var ip = (arq.CrossProduct(XYZ.BasisZ)).Normalize() + bling;
+                                var rv = arcCenter - flatPo;
+                                var pickAng = ab.AngleTo(rv);
+                                var mag = pickAng / arcAng;
+                                var arcPt = Arcs.Evaluate(mag, true);
+                                var arcPtTrans = transform.OfPoint(arcPt);
+                                //offset the arc point by a unit step along the arc tangent
+                                var toCenter = arcCenter - arcPt;
+                                var ip = (toCenter.CrossProduct(XYZ.BasisZ)).Normalize() + arcPt;
                                 var jp = transform.OfPoint(ip);
-                                XYZ p1 = blang;
-                                XYZ p2 = jp;
 
-                                var ln = Line.CreateBound(p1, p2);
+                                var ln = Line.CreateBound(arcPtTrans, jp);
                                 var lndir = ln.Direction.Normalize();
-                                var testesh = mag;
-                                var topPt = blang;
+                                var endOffset = mag;
+                                var startPt = arcPtTrans;
 
-                                var zDir = new XYZ(0, 0, 1);
+                                var zDir = XYZ.BasisZ;
 
 
                                 if (lndir.DistanceTo(zDir) < 1e-9)
@@ -374,11 +369,11 @@ namespace AirFlow
                                     tra.Start();
 
                                     //create hanger symbol 
-                                    FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), hay, doc.ActiveView, StructuralType.NonStructural);
+                                    FamilyInstance instance = doc.Create.NewFamilyInstance(XYZ.Zero, clipSymbol, doc.ActiveView, StructuralType.NonStructural);
                                     //move the instance to valid space 
-                                    instance.Location.Move(topPt);
+                                    instance.Location.Move(startPt);
                                     //rotate the instance normal to X-Axis < 90 degree from X-Axis
-                                    var zAxis = Line.CreateBound(topPt, new XYZ(topPt.X, topPt.Y - 1, topPt.Z));
+                                    var zAxis = Line.CreateBound(startPt, new XYZ(startPt.X, startPt.Y - 1, startPt.Z));
                                     //rotate to the Z-Axis
                                     ElementTransformUtils.RotateElement(doc, instance.Id, zAxis, Math.PI / 2);
 
@@ -386,7 +381,7 @@ namespace AirFlow
                                     var os = instance.LookupParameter("EndOffset");
                                     if (null != os && !os.IsReadOnly)
                                     {
-                                        os.Set(testesh);
+                                        os.Set(endOffset);
                                     }
                                     //Stamp the UniqueId of the element with the parent element ID
                                     var parID = instance.LookupParameter("ParentElementIdFlue");
@@ -407,16 +402,16 @@ namespace AirFlow
                                     tra.Start();
 
                                     //create hanger symbol 
-                                    FamilyInstance instance = doc.Create.NewFamilyInstance(new XYZ(0, 0, 0), hay, doc.ActiveView, StructuralType.NonStructural);
+                                    FamilyInstance instance = doc.Create.NewFamilyInstance(XYZ.Zero, clipSymbol, doc.ActiveView, StructuralType.NonStructural);
                                     //move the instance to valid space 
-                                    instance.Location.Move(topPt);
-                                    tt(topPt, blang, jp, instance, doc);
+                                    instance.Location.Move(startPt);
+                                    tt(startPt, arcPtTrans, jp, instance, doc);
 
                                     //record the length of the hanger placementto the EndOffSet Parameter
                                     var os = instance.LookupParameter("EndOffset");
                                     if (null != os && !os.IsReadOnly)
                                     {
-                                        os.Set(testesh);
+                                        os.Set(endOffset);
                                     }
                                     //Stamp the UniqueId of the element with the parent element ID
                                     var parID = instance.LookupParameter("ParentElementIdFlue");
@@ -533,8 +528,6 @@ namespace AirFlow
             var uid = elem.UniqueId;
 
             // use a FilteredElementCollector
-            IList<ElementId> delList = new List<ElementId>();
-
             var bicl = new FilteredElementCollector(doc)
                    .OfCategory(BuiltInCategory.OST_DuctFitting)
                    .OfClass(typeof(FamilyInstance))
@@ -546,7 +539,6 @@ namespace AirFlow
                    .Where(e => null != e.LookupParameter("ParentElementIdFlue")); // be careful with pulling this duct/pipe data
             // if parent elementId is found within the element update them
             // Regeneratethe whole document
-            int kk = 0;
             foreach (Element e in bicl.ToList())
             {
                 if (!e.IsValidObject)
@@ -558,7 +550,6 @@ namespace AirFlow
                 {
                     ElementUpdater1.stuffitfitting(e.Id, doc);
                 }
-                kk++;
             }
             foreach (Element e in bisl)
             {
@@ -582,8 +573,8 @@ namespace AirFlow
             {//not a pipe nor a duct
                 return;
             }
-            var check1 = new XYZ(0, 0, 0);
-            var check2 = new XYZ(1, 0, 0);
+            var check1 = XYZ.Zero;
+            var check2 = XYZ.BasisX;
             var start = locCur.Curve.GetEndPoint(0);
             var end = locCur.Curve.GetEndPoint(1);
 
@@ -654,24 +645,24 @@ namespace AirFlow
         /// <returns></returns>
         public static XYZ[] EndUp(XYZ p1, XYZ p2)
         {
-            XYZ topPt = null;
-            XYZ botPt = null;
+            XYZ lowPt = null;
+            XYZ highPt = null;
             if (sameDbl(p1.Z, p2.Z))
             {
-                topPt = p1;
-                botPt = p2;
+                lowPt = p1;
+                highPt = p2;
             }
             else if (p1.Z > p2.Z)
             {
-                topPt = p2;
-                botPt = p1;
+                lowPt = p2;
+                highPt = p1;
             }
             else
             {
-                topPt = p1;
-                botPt = p2;
+                lowPt = p1;
+                highPt = p2;
             }
-            return new XYZ[] { topPt, botPt };
+            return new XYZ[] { lowPt, highPt };
         }//end of EndUp-----------------------------------------
 
 
@@ -700,7 +691,7 @@ namespace AirFlow
 
             var ln = Line.CreateBound(startPt, endPt);
             var lndir = ln.Direction.Normalize();
-            var zDir = new XYZ(0, 0, 1);
+            var zDir = XYZ.BasisZ;
             if (lndir.DistanceTo(zDir) < 1e-9)
             {
                 return;
