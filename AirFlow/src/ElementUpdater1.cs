@@ -117,7 +117,7 @@ namespace AirFlow
                 System.Windows.Forms.MessageBox.Show(cadfilename + " not found - Aborting.");
                 return;
             }
-            UIApplication uiApp = MyVarsFennevo.singleton.UIAPP;
+            UIApplication uiApp = MyVars.singleton.UIAPP;
 
             if (FType.LookupParameter("Manufacturer") != null && FType.LookupParameter("Manufacturer").HasValue)
             {
@@ -971,7 +971,7 @@ namespace AirFlow
                 return;
             }
 
-            UIApplication app = MyVarsFennevo.singleton.UIAPP;
+            UIApplication app = MyVars.singleton.UIAPP;
 
             FamilyInstance fi = (elem as FamilyInstance);
             if (null == fi)

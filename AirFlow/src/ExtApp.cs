@@ -19,11 +19,9 @@ namespace AirFlow
     {
         public static UIControlledApplication _cachedUiCtrApp;
 
-        public void idleHandlerEvtenex(Object sender, IdlingEventArgs e)
+        public void idleHandler(Object sender, IdlingEventArgs e)
         {
-            UIApplication U = sender as UIApplication;
-            MyVarsFennevo JY = MyVarsFennevo.singleton;
-            JY.UIAPP = U;
+            MyVars.singleton.UIAPP = sender as UIApplication;
         }
 
         public static bool CheckDependants(Document doc)
@@ -111,7 +109,7 @@ namespace AirFlow
                 UpdaterRegistry.AddTrigger(EU4.GetUpdaterId(), ECF4, Element.GetChangeTypeGeometry());
                 UpdaterRegistry.AddTrigger(EU4.GetUpdaterId(), ECF4, Element.GetChangeTypeAny());
 
-                _cachedUiCtrApp.Idling += new EventHandler<IdlingEventArgs>(idleHandlerEvtenex);
+                _cachedUiCtrApp.Idling += new EventHandler<IdlingEventArgs>(idleHandler);
 
                 return Result.Succeeded;
             }

@@ -2351,7 +2351,7 @@ namespace AirFlow
         public static void clearGSealrefs(Document doc)
         {
 
-            var uiapp = MyVarsFennevo.singleton.UIAPP;
+            var uiapp = MyVars.singleton.UIAPP;
             int sz = 0; ;
             string bdor = ExtCmd.ProjectParametersGet(uiapp, "Rallevan Gasket Seals");
             if (bdor == "1")

@@ -11,18 +11,18 @@ using Autodesk.Revit.UI.Selection;
 
 namespace AirFlow
 {
-    public class MyVarsFennevo
+    public class MyVars
     {
 
 
-        public static MyVarsFennevo singleton = new MyVarsFennevo();
+        public static MyVars singleton = new MyVars();
 
         public Autodesk.Revit.UI.UIApplication UIAPP
         {
-            get { return af; }
-            set { af = value; }
+            get { return uiapp; }
+            set { uiapp = value; }
         }
-        Autodesk.Revit.UI.UIApplication af;
+        Autodesk.Revit.UI.UIApplication uiapp;
 
 
         public int lef

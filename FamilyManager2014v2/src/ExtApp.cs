@@ -44,7 +44,7 @@ namespace FamilyManager2014v2
             }
         }
 
-        public void idleHandler99(object sender, Autodesk.Revit.UI.Events.IdlingEventArgs e)
+        public void idleHandler(object sender, Autodesk.Revit.UI.Events.IdlingEventArgs e)
         {
             // gets global connection UI application
             if (MyVars1.singleton.UIAPP == null)
@@ -81,7 +81,7 @@ namespace FamilyManager2014v2
                 paneId = new DockablePaneId(Guid.NewGuid());
                 uiCApp.RegisterDockablePane(paneId, "Family Manager v2", page as IDockablePaneProvider);
 
-                uiCApp.Idling += new EventHandler<Autodesk.Revit.UI.Events.IdlingEventArgs>(this.idleHandler99);
+                uiCApp.Idling += new EventHandler<Autodesk.Revit.UI.Events.IdlingEventArgs>(this.idleHandler);
 
                 return Result.Succeeded;
             }
