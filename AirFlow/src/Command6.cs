@@ -18,15 +18,15 @@ namespace AirFlow
                 {
                     directoryName = directoryName.Substring(@"file:\".Length);
                 }
-                string str3 = System.IO.Path.Combine(directoryName, "Resources", "help.xps");
-                System.IO.FileInfo info = new System.IO.FileInfo(str3);
+                string helpPath = System.IO.Path.Combine(directoryName, "Resources", "help.xps");
+                System.IO.FileInfo info = new System.IO.FileInfo(helpPath);
                 if (info.Exists)
                 {
-                    System.Diagnostics.Process.Start(str3);
+                    System.Diagnostics.Process.Start(helpPath);
                 }
                 else
                 {
-                    ExtCmd5.ErrorMsg(str3 + " Not found.");
+                    ExtCmd5.ErrorMsg(helpPath + " Not found.");
                 }
                 result = Result.Succeeded;
             }

@@ -266,9 +266,7 @@ namespace AirFlow
                 
                  if (OurMVHRs.Count > 0)
                   {
-                  UIDocument ui_doc = cmdData.Application.ActiveUIDocument;
-
-                  bool isOK = ExtCmd5.MakeXLS(cmdData.Application, doc, ui_doc); // create schedule
+                  bool isOK = ExtCmd5.MakeXLS(cmdData.Application, doc, uidoc); // create schedule
 
                   if (isOK == false) return Result.Failed;
                   }
