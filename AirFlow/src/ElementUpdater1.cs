@@ -209,8 +209,8 @@ namespace AirFlow
 
                                         Line ClipVector = Line.CreateBound(StartPoint, EndPoint);
 
-                                        XYZ ClipVectoridv = ClipVector.Direction.Normalize();
-                                        if (ClipVectoridv.DistanceTo(new XYZ(0, 0, 1)) < 1e-09)
+                                        XYZ ClipVectorDir = ClipVector.Direction.Normalize();
+                                        if (ClipVectorDir.DistanceTo(XYZ.BasisZ) < 1e-09)
                                         {
                                             if (Command7.RoundIt(StartPoint.DistanceTo(ClipCenter)) > Command7.RoundIt(DISTANCE))
                                             {
@@ -322,12 +322,12 @@ namespace AirFlow
 
                                                     #region changestuff
 
-                                                    string pian = FType.Family.Name;
-                                                    Family famininest = Command7.FindElementByName(doc, typeof(Family), pian) as Family;
+                                                    string familyName = FType.Family.Name;
+                                                    Family clipFamily = Command7.FindElementByName(doc, typeof(Family), familyName) as Family;
                                                     FamilySymbol mySymbol = null;
-                                                    if (null != famininest)
+                                                    if (null != clipFamily)
                                                     {
-                                                        foreach (ElementId sidd in famininest.GetFamilySymbolIds())
+                                                        foreach (ElementId sidd in clipFamily.GetFamilySymbolIds())
                                                         {
                                                             FamilySymbol symb = doc.GetElement(sidd) as FamilySymbol;
                                                             if (symb.Name == FType.Name)
@@ -338,24 +338,24 @@ namespace AirFlow
                                                         }
                                                     }
 
-                                                    FamilyInstance Ci4 = (FamilyInstance)doc.Create.NewFamilyInstance(new XYZ(0d, 0d, 0d), mySymbol, doc.ActiveView, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-                                                    Ci4.Location.Move(ClipPoint);
+                                                    FamilyInstance newClip = doc.Create.NewFamilyInstance(XYZ.Zero, mySymbol, doc.ActiveView, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                                                    newClip.Location.Move(ClipPoint);
 
-                                                    Command7.tt(ClipPoint, StartPoint, EndPoint, Ci4, doc);
+                                                    Command7.tt(ClipPoint, StartPoint, EndPoint, newClip, doc);
 
-                                                    Parameter SetLength = Ci4.LookupParameter("EndOffset");
+                                                    Parameter SetLength = newClip.LookupParameter("EndOffset");
                                                     if (null != SetLength && !SetLength.IsReadOnly && Command7.RoundIt(SetLength.AsDouble()) != Command7.RoundIt(length))
                                                     {
                                                         SetLength.Set(length);
                                                     }
 
-                                                    Parameter SetPIDP = Ci4.LookupParameter("ParentElementIdFlue");
+                                                    Parameter SetPIDP = newClip.LookupParameter("ParentElementIdFlue");
                                                     if (null != SetPIDP && !SetPIDP.IsReadOnly && SetPIDP.AsString() != PID.UniqueId)
                                                     {
                                                         SetPIDP.Set(PID.UniqueId);
                                                     }
 
-                                                    Parameter SetROTATION = Ci4.LookupParameter("ClipRotation");
+                                                    Parameter SetROTATION = newClip.LookupParameter("ClipRotation");
                                                     if (null != SetROTATION && !SetROTATION.IsReadOnly && SetROTATION.AsDouble() != ROTATION)
                                                     {
                                                         SetROTATION.Set(ROTATION);
@@ -399,18 +399,18 @@ namespace AirFlow
                                             foreach (GeometryObject subObj in geomInst.SymbolGeometry)
                                             {
                                                 arc = subObj as Arc;
-                                                if (null != (GeometryObject)arc)
+                                                if (null != arc)
                                                 {
                                                     break;
                                                 }
                                             }
-                                            if (null != (GeometryObject)arc)
+                                            if (null != arc)
                                             {
                                                 break;
                                             }
                                         }
 
-                                        if (null == (GeometryObject)arc)
+                                        if (null == arc)
                                         {
                                             ExtApp.ErrorMsg("There's no ARC found within the family '." + elem.Name + "'");
                                             return;
@@ -447,9 +447,7 @@ namespace AirFlow
                                         XYZ pto = oto.CrossProduct(XYZ.BasisZ).Normalize() + bm;
                                         XYZ pto0 = t2.OfPoint(pto);
 
-                                        XYZ a3 = bmo;
-                                        XYZ b3 = pto0;
-                                        Line lr = Line.CreateBound(a3, b3);
+                                        Line lr = Line.CreateBound(bmo, pto0);
                                         XYZ vr = lr.Direction.Normalize();
                                         XYZ ClipPoint = bmo;
                                         elem.Location.Move(ClipPoint - ClipCenter);
@@ -484,10 +482,10 @@ namespace AirFlow
                                 string Cutsheet = "";
                                 string CutsheetB = "Bend";
 
-                                Parameter SyztemNameParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
-                                if (SyztemNameParam != null)
+                                Parameter SizeParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
+                                if (SizeParam != null)
                                 {
-                                    Cat = SyztemNameParam.AsString();
+                                    Cat = SizeParam.AsString();
                                     if(Cat.Contains('x') && Cat.Contains('ø'))
                                     {
                                         Cutsheet = " Rectangular to Round ";
@@ -602,12 +600,12 @@ namespace AirFlow
                                 string Cutsheet = "";
                                 string CutsheetB = " T-piece";
 
-                                Parameter SyztemNameParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
-                                if (SyztemNameParam != null)
+                                Parameter SizeParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
+                                if (SizeParam != null)
                                 {
-                                    if (SyztemNameParam.AsString() != null)
+                                    if (SizeParam.AsString() != null)
                                     {
-                                        Cat = SyztemNameParam.AsString();
+                                        Cat = SizeParam.AsString();
                                     }
                                     if (Cat.Contains('x'))
                                     {
@@ -686,12 +684,12 @@ namespace AirFlow
                                 string Category = "";
                                 string CutsheetB = "CADS_AIRFLOWdev_RoundTransition_Rigid";
 
-                                Parameter SyztemNameParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
-                                if (SyztemNameParam != null)
+                                Parameter SizeParam = elem.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE);
+                                if (SizeParam != null)
                                 {
-                                    if (SyztemNameParam.AsString() != null)
+                                    if (SizeParam.AsString() != null)
                                     {
-                                        Cat = SyztemNameParam.AsString();
+                                        Cat = SizeParam.AsString();
                                     }
                                 }
                                 else
@@ -862,9 +860,9 @@ namespace AirFlow
                         string XLSXDATATYPE = ds.Tables["Table1"].Rows[3][i].ToString();
                         XLSXDATATYPE = XLSXDATATYPE.Trim();
 
-                        FamilyInstance Ci5 = elem as FamilyInstance;
-                        Parameter CI5param = Ci5.LookupParameter(COLNAME);
-                        if (CI5param == null || CI5param.IsReadOnly)
+                        FamilyInstance inst = elem as FamilyInstance;
+                        Parameter param = inst.LookupParameter(COLNAME);
+                        if (param == null || param.IsReadOnly)
                         {
                             continue;
                         }
@@ -875,25 +873,25 @@ namespace AirFlow
                         }
                         else if (XLSXDATATYPE == "String")
                         {
-                            if (CI5param.AsString() != VALUE1)
+                            if (param.AsString() != VALUE1)
                             {
-                                CI5param.Set(VALUE1);
+                                param.Set(VALUE1);
                             }
                         }
                         else if (XLSXDATATYPE == "Bool")
                         {
                             if (VALUE1 == "Yes")
                             {
-                                if (CI5param.AsString() != "Yes")
+                                if (param.AsString() != "Yes")
                                 {
-                                    CI5param.Set(1);
+                                    param.Set(1);
                                 }
                             }
                             else
                             {
-                                if (CI5param.AsString() != "No")
+                                if (param.AsString() != "No")
                                 {
-                                    CI5param.Set(0);
+                                    param.Set(0);
                                 }
                             }
                         }
@@ -905,21 +903,21 @@ namespace AirFlow
                             {
                                 if (XLSXDATAUNIT != "")
                                 {
-                                    if (CI5param.AsValueString() == VALUE1)
+                                    if (param.AsValueString() == VALUE1)
                                     {
                                         continue;
                                     }
-                                    if (CI5param.AsValueString() != VALUE1 + " " + XLSXDATAUNIT)
+                                    if (param.AsValueString() != VALUE1 + " " + XLSXDATAUNIT)
                                     {
-                                        CI5param.SetValueString(VALUE1 + " " + XLSXDATAUNIT);
+                                        param.SetValueString(VALUE1 + " " + XLSXDATAUNIT);
                                     }
                                 }
                                 else
                                 {
-                                    double VALUE2 = CI5param.AsDouble();
+                                    double VALUE2 = param.AsDouble();
                                     if (VALUE2.ToString() != VALUE1)
                                     {
-                                        CI5param.SetValueString(VALUE1);
+                                        param.SetValueString(VALUE1);
                                     }
                                 }
                             }

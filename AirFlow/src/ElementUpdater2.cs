@@ -129,7 +129,7 @@ namespace AirFlow
         {
 
 
-            XmlDocument linex = new XmlDocument();
+            XmlDocument xmlDoc = new XmlDocument();
             String xmlpath = "";
             String ExecutingPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
@@ -138,7 +138,7 @@ namespace AirFlow
 
             if (System.IO.File.Exists(xmlpath))
             {
-                linex.Load(xmlpath);
+                xmlDoc.Load(xmlpath);
             }
             else
             {
@@ -174,10 +174,8 @@ namespace AirFlow
 
                     string size = element.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
 
-                    string size2 = size;
-
-                    FilteredElementCollector a1 = new FilteredElementCollector(doc).OfClass(typeof(DuctInsulation));
-                    foreach (DuctInsulation wallInsulation in a1)
+                    FilteredElementCollector collector = new FilteredElementCollector(doc).OfClass(typeof(DuctInsulation));
+                    foreach (DuctInsulation wallInsulation in collector)
                     {
 
 
@@ -220,15 +218,15 @@ namespace AirFlow
 
                     size = ElementUpdater2.SORTSIZE(size);
 
-                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
+                    XmlNode Categories = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
 
-                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
-
-
+                    XmlNode itemNode = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
 
 
 
-                    if (ctxt != null)
+
+
+                    if (itemNode != null)
                     {
                         schix = Categories.Attributes["SchIdx"].Value;
 

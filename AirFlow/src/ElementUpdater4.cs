@@ -117,7 +117,7 @@ namespace AirFlow
         public static void stuffitflexduct(ElementId id, Document doc)
         {
 
-            XmlDocument linex = new XmlDocument();
+            XmlDocument xmlDoc = new XmlDocument();
             String xmlpath = "";
             String ExecutingPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
@@ -126,7 +126,7 @@ namespace AirFlow
 
             if (System.IO.File.Exists(xmlpath))
             {
-                linex.Load(xmlpath);
+                xmlDoc.Load(xmlpath);
             }
             else
             {
@@ -166,15 +166,13 @@ namespace AirFlow
 
                     string size = element.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
 
-                    string size2 = size;
-
                     ElementId type_Id = null;
 
                     //Single wall insulation
                     double thicc = 25 / 304.8;
 
-                    FilteredElementCollector a1 = new FilteredElementCollector(doc).OfClass(typeof(DuctInsulation));
-                    foreach (DuctInsulation wallInsulation in a1)
+                    FilteredElementCollector collector = new FilteredElementCollector(doc).OfClass(typeof(DuctInsulation));
+                    foreach (DuctInsulation wallInsulation in collector)
                     {
 
                         if (wallInsulation.Name == "Airflow Aluminium Insulation")
@@ -196,8 +194,7 @@ namespace AirFlow
 
                     if (type_Id != null && element.Name == "CADS_AIRFLOWdev_Airflex_Re-enforcedAluminiumInsulatedFlexible" && foundtype == false)
                     {
-                        DuctInsulation newWallInsulation = null;
-                        newWallInsulation = DuctInsulation.Create(doc, element.Id, type_Id, thicc);
+                        DuctInsulation.Create(doc, element.Id, type_Id, thicc);
                         foundtype = true;
 
                     }
@@ -234,9 +231,9 @@ namespace AirFlow
 
                     size = ElementUpdater4.SORTSIZE(size);
 
-                    XmlNode Categories = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
+                    XmlNode Categories = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]");
 
-                    XmlNode ctxt = linex.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
+                    XmlNode itemNode = xmlDoc.DocumentElement.SelectSingleNode("//catalogs/catalog[@name=\"" + newname + "\"]/item[@Size='" + size + "']");
 
 
                     if (element.Name == "CADS_AIRFLOWdev_Airflat_FlexibleHorizontalBend")
@@ -251,10 +248,10 @@ namespace AirFlow
                         }
                         else
                         {
-                            if (ctxt != null)
+                            if (itemNode != null)
                             {
                                 schix = Categories.Attributes["SchIdx"].Value;
-                                pno = ctxt.Attributes["PTNO"].Value;
+                                pno = itemNode.Attributes["PTNO"].Value;
                                 desc = "204 x 60 Flexible Horizontal Bend";
                                 ElementUpdater1.Pushparams(element, pno, schix, desc);
                             }
@@ -265,11 +262,11 @@ namespace AirFlow
                     else
                     {
 
-                        if (ctxt != null)
+                        if (itemNode != null)
                         {
                             schix = Categories.Attributes["SchIdx"].Value;
-                            pno = ctxt.Attributes["PTNO"].Value;
-                            desc = ctxt.SelectSingleNode("DESC").FirstChild.Value;
+                            pno = itemNode.Attributes["PTNO"].Value;
+                            desc = itemNode.SelectSingleNode("DESC").FirstChild.Value;
                             ElementUpdater1.Pushparams(element, pno, schix, desc);
                         }
                         else
