@@ -38,14 +38,14 @@ namespace FamilyManager2014v2
             Address2.Text = ini.IniReadValue("Branding", "Address2");
             Address3.Text = ini.IniReadValue("Branding", "Address3");
             Telephone.Text = "Telephone: " + ini.IniReadValue("Branding", "Phone");
-            string dirUri = ini.IniReadValue("Branding", "Website");
-            if (dirUri != "")
+            string website = ini.IniReadValue("Branding", "Website");
+            if (website != "")
             {
-                hyp.NavigateUri = new Uri(dirUri);
+                hyp.NavigateUri = new Uri(website);
             }
-            hyptxt.Text = dirUri;
-            string dir2nd = path + @"\Resources\companylogo.png";
-            imgTitle.Source = new BitmapImage(new Uri(dir2nd));
+            hyptxt.Text = website;
+            string logopath = path + @"\Resources\companylogo.png";
+            imgTitle.Source = new BitmapImage(new Uri(logopath));
             if (System.IO.File.Exists(path + @"\Resources\About.rtf"))
             {
                 TextRange range;

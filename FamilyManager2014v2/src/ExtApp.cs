@@ -79,7 +79,7 @@ namespace FamilyManager2014v2
                 // register the dockable pane for the control            
                 // DockablePaneId has to be defined in startup class (ExtApp in this case)
                 paneId = new DockablePaneId(Guid.NewGuid());
-                uiCApp.RegisterDockablePane(paneId, "Family Manager v2", page as IDockablePaneProvider);
+                uiCApp.RegisterDockablePane(paneId, "Family Manager v2", page);
 
                 uiCApp.Idling += new EventHandler<Autodesk.Revit.UI.Events.IdlingEventArgs>(this.idleHandler);
 

@@ -63,7 +63,7 @@ namespace FamilyManager2014v2
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as System.Windows.FrameworkElement;
+            data.FrameworkElement = this;
 
             // initialize with default settings
             data.InitialState.DockPosition = DockPosition.Tabbed;
@@ -231,8 +231,6 @@ namespace FamilyManager2014v2
             ic1.StreamSource = ConvertImageToMemoryStream(img1);
             ic1.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat;
             ic1.EndInit();
-
-            System.Windows.Media.ImageBrush imageBrush = new System.Windows.Media.ImageBrush(ic1);
 
             return ic1;
         }
@@ -560,36 +558,36 @@ namespace FamilyManager2014v2
             //sender is StackPanel so we need to get the Children - which is the txtblk inside the stk - see XAML
 
             UIElementCollection mine = ((StackPanel)sender).Children;
-            string nma = "";
+            string familyName = "";
 
             foreach (UIElement itm in mine)
             {
                 if (itm is TextBlock)
                 {
                     TextBlock txtblk = itm as TextBlock;
-                    nma = txtblk.Text;
+                    familyName = txtblk.Text;
                 }
             }
 
             //if there is a .rnm file beside the family, e.g. Beam Name.rnm,
             //read the family name from it and use that instead
 
-            if (File.Exists(selectedFolder + "\\" + nma + ".rnm"))
+            if (File.Exists(selectedFolder + "\\" + familyName + ".rnm"))
             {
-                using (StreamReader sr = new StreamReader(selectedFolder + "\\" + nma + ".rnm"))
+                using (StreamReader sr = new StreamReader(selectedFolder + "\\" + familyName + ".rnm"))
                 {
-                    nma = sr.ReadLine();
+                    familyName = sr.ReadLine();
                     sr.DiscardBufferedData();
                     sr.Close();
                 }
             }
 
             MyVars1.singleton._family_folder = selectedFolder;
-            MyVars1.singleton._family_path = nma;
+            MyVars1.singleton._family_path = familyName;
 
-            MyVars1.singleton.FamilyName = nma;
+            MyVars1.singleton.FamilyName = familyName;
             MyVars1.singleton.FamilyPath = selectedFolder;
-            MyVars1.singleton.FamilyFolder = selectedFolder + "\\" + nma + ".rfa";
+            MyVars1.singleton.FamilyFolder = selectedFolder + "\\" + familyName + ".rfa";
             MyVars1.singleton.mPoint = System.Windows.Forms.Cursor.Position;
 
             MakeRequest(RequestId.Select);
@@ -600,14 +598,14 @@ namespace FamilyManager2014v2
         private void ImageName_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             UIElementCollection mine = ((StackPanel)sender).Children;
-            string nma = "";
+            string familyName = "";
 
             foreach (UIElement itm in mine)
             {
                 if (itm is TextBlock)
                 {
                     TextBlock txtblk = itm as TextBlock;
-                    nma = txtblk.Text;
+                    familyName = txtblk.Text;
                 }
             }
 
@@ -615,7 +613,7 @@ namespace FamilyManager2014v2
 
             if (fileAssociation.Exists)
             {
-                string fl = selectedFolder + "\\" + nma + MyVars1.singleton.DocType;
+                string fl = selectedFolder + "\\" + familyName + MyVars1.singleton.DocType;
 
                 if (File.Exists(fl))
                 {
