@@ -24,7 +24,7 @@ namespace AirFlow
         {
             public bool AllowElement(Element elem)
             {
-                if (null != elem.Category && -2001140 == elem.Category.Id.IntegerValue)
+                if (null != elem.Category && (int)BuiltInCategory.OST_MechanicalEquipment == elem.Category.Id.IntegerValue)
                 {
                     if (elem is FamilyInstance)
                     {
@@ -435,8 +435,8 @@ namespace AirFlow
 
                 foreach (ElementId id1 in distinctair)
                 {
-                    Element clip2 = doc.GetElement(id1);
-                    if (clip2.Name== "CADS_AIRFLOWdev_DistributionBoxCapOval" || clip2.Name == "CADS_AIRFLOWdev_DistributionBoxCapRound")
+                    Element part2 = doc.GetElement(id1);
+                    if (part2.Name== "CADS_AIRFLOWdev_DistributionBoxCapOval" || part2.Name == "CADS_AIRFLOWdev_DistributionBoxCapRound")
                     {
                         continue;
                     }                       
@@ -489,23 +489,23 @@ namespace AirFlow
                         }
                     }
 
-                    Element clip=doc.GetElement(id1);
+                    Element part=doc.GetElement(id1);
                     string nm1 = "";
                     string nm2 = "";
                     string nms = "Undefined";
                     string cat = "";
-                    string cur = clip.Name;
+                    string cur = part.Name;
                     string cur1 = "Duct_Insulation" + "**";
                     string cur2 = "Duct_InsulationTape" + "**";
                     double amt = 0;
-                    if (null != clip)
+                    if (null != part)
                     {
-                        if (clip is Duct)
+                        if (part is Duct)
                         {
-                            nms = clip.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
+                            nms = part.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
                             nms = AirFlow.ElementUpdater2.SORTSIZE(nms);
-                            amt = clip.LookupParameter("Length").AsDouble() * 12 * 25.4 / 1000;
-                            DuctInsulation ductInslation = GetDuctInslationFromDuct(clip as Duct);
+                            amt = part.LookupParameter("Length").AsDouble() * 12 * 25.4 / 1000;
+                            DuctInsulation ductInslation = GetDuctInslationFromDuct(part as Duct);
                             if(null!=ductInslation)
                             {
                                 if (ductInslation.Name == "Airflow Insulation Wrap")
@@ -529,15 +529,15 @@ namespace AirFlow
                             cur = cur.Replace("60x204", "204x60");
                                
                         }
-                        else if (clip is FlexDuct)
+                        else if (part is FlexDuct)
                         {
-                            nms = clip.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
+                            nms = part.get_Parameter(BuiltInParameter.RBS_CALCULATED_SIZE).AsString();
                             nms = AirFlow.ElementUpdater2.SORTSIZE(nms);
-                            amt = clip.LookupParameter("Length").AsDouble() * 12 * 25.4 / 1000;
-                            if (clip.Name == "CADS_AIRFLOWdev_Airflat_FlexibleHorizontalBend")
+                            amt = part.LookupParameter("Length").AsDouble() * 12 * 25.4 / 1000;
+                            if (part.Name == "CADS_AIRFLOWdev_Airflat_FlexibleHorizontalBend")
                             {
                                 amt = 1.0;
-                                Parameter p = clip.LookupParameter("ModelReference");
+                                Parameter p = part.LookupParameter("ModelReference");
 
                                 if (null != p && p.HasValue && p.AsString() != "")
                                 {
@@ -548,7 +548,7 @@ namespace AirFlow
                                     nm1 = "Unknown";
                                 }
 
-                                Parameter p2 = clip.LookupParameter("ModelLabel");
+                                Parameter p2 = part.LookupParameter("ModelLabel");
 
                                 if (null != p2 && p2.HasValue && p2.AsString() != "")
                                 {
@@ -566,7 +566,7 @@ namespace AirFlow
                             }
                             else
                             {
-                                DuctInsulation ductInslation = GetDuctInslationFromFlexDuct(clip as FlexDuct);
+                                DuctInsulation ductInslation = GetDuctInslationFromFlexDuct(part as FlexDuct);
                                 if (null != ductInslation)
                                 {
                                     if (ductInslation.Name == "Airflow Insulation Wrap")
@@ -590,9 +590,9 @@ namespace AirFlow
                             }
 
                         }
-                        else if (clip is FamilyInstance)
+                        else if (part is FamilyInstance)
                         {
-                            FamilyInstance duct = clip as FamilyInstance;
+                            FamilyInstance duct = part as FamilyInstance;
                             FamilySymbol type = null;
                             try
                             {
@@ -605,9 +605,9 @@ namespace AirFlow
                             }
                             if (cur == "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigidBend")
                             {
-                                amt = clip.LookupParameter("SectionLength").AsDouble() * 12 * 25.4 / 1000;
+                                amt = part.LookupParameter("SectionLength").AsDouble() * 12 * 25.4 / 1000;
                                 cur = "Duct" + "**" + "CADS_AIRFLOWdev_AirflexPro_Oval_SemiRigid" + "**" + "SIZE" + "**" + "115/51";
-                                DuctInsulation ductInslation = GetDuctInslationFromFamilyInstance(clip as FamilyInstance);
+                                DuctInsulation ductInslation = GetDuctInslationFromFamilyInstance(part as FamilyInstance);
                                 if (null != ductInslation)
                                 {
                                     if (ductInslation.Name == "Airflow Insulation Wrap")
@@ -623,9 +623,9 @@ namespace AirFlow
                             }
                             else if (cur == "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigidBend")
                             {
-                                amt = clip.LookupParameter("SectionLength").AsDouble() * 12 * 25.4 / 1000;
+                                amt = part.LookupParameter("SectionLength").AsDouble() * 12 * 25.4 / 1000;
                                 cur = "Duct" + "**" + "CADS_AIRFLOWdev_AirflexPro_Round_SemiRigid" + "**" + "SIZE" + "**" + "75D";
-                                DuctInsulation ductInslation = GetDuctInslationFromFamilyInstance(clip as FamilyInstance);
+                                DuctInsulation ductInslation = GetDuctInslationFromFamilyInstance(part as FamilyInstance);
                                 if (null != ductInslation)
                                 {
                                     if (ductInslation.Name == "Airflow Insulation Wrap")
@@ -642,7 +642,7 @@ namespace AirFlow
                             else
                             {
                                 amt = 1.0;
-                                Parameter p = clip.LookupParameter("ModelReference");
+                                Parameter p = part.LookupParameter("ModelReference");
                                 if (null == p)
                                 {
                                     p = type.LookupParameter("ModelReference");
@@ -656,7 +656,7 @@ namespace AirFlow
                                     nm1 = "Unknown";
                                 }
 
-                                Parameter p2 = clip.LookupParameter("ModelLabel");
+                                Parameter p2 = part.LookupParameter("ModelLabel");
                                 if (null == p2)
                                 {
                                     p2 = type.LookupParameter("ModelLabel");
@@ -1382,7 +1382,7 @@ namespace AirFlow
                     }
                     else if (fittingname.StartsWith("Clips**"))
                     {
-                        int rolls = (int)Math.Ceiling((double)reqqty / 10);
+                        int rolls = (int)Math.Ceiling(reqqty / 10);
                         counter++;                        
                         string pt1 = "";
                         string ds1 = "";
@@ -1409,7 +1409,7 @@ namespace AirFlow
                     }
                     else if (fittingname.StartsWith("Elecs**"))
                     {
-                        int rolls = (int)Math.Ceiling((double)reqqty / 10);
+                        int rolls = (int)Math.Ceiling(reqqty / 10);
                         counter++;                      
                         string pt1 = "";
                         string ds1 = "";
@@ -2352,7 +2352,7 @@ namespace AirFlow
         {
 
             var uiapp = MyVars.singleton.UIAPP;
-            int sz = 0; ;
+            int sz = 0;
             string bdor = ExtCmd.ProjectParametersGet(uiapp, "Rallevan Gasket Seals");
             if (bdor == "1")
             {
@@ -2455,7 +2455,6 @@ namespace AirFlow
             foreach (Element elem in qrys)
             {
                 FamilyInstance elec = elem as FamilyInstance;
-                string nm1 = (elec as Element).Name;
                 p = elem.LookupParameter("ParentElementId");
                 if (null != p && p.HasValue && p.AsString() == elemId.ToString())
                 {
